@@ -1,16 +1,12 @@
 using System;
 using Demo360;
 using MercuryParticleEngine;
-using MercuryParticleEngine.Extensions;
-using MercuryParticleEngine.Graphics;
 using MercuryParticleEngine.Modifiers;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
-using Microsoft.Xna.Framework.Design;
 
 using Microsoft.Xna.Framework;
 
@@ -92,7 +88,7 @@ public class CAmigaReset : CScene
 
             CFramework.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
             CFramework.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
-            CFramework.GraphicsDevice.RenderState.CullMode = CullMode.CounterClockwise;
+            CFramework.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
             CFramework.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
 
             if (go_crunch == true)

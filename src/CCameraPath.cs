@@ -3,6 +3,7 @@ using System.Collections;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Demo360;
 
 /// <summary>
 /// Plays a camera and a focus point along two splines, and in editing mode lets the knots be moved,

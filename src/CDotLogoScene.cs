@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Demo360;
 
 /// <summary>
 /// Builds the texture as a picture made of point dots. One vertex per pixel starts on the bottom

@@ -1,6 +1,9 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MercuryParticleEngine;
+using Emitters = MercuryParticleEngine.Emitters;
+using Modifiers = MercuryParticleEngine.Modifiers;
+using Controllers = MercuryParticleEngine.Controllers;
 using Demo360;
 
 /// <summary>

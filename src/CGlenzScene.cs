@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Demo360;
 
 public class CGlenzScene : CScene 
@@ -81,7 +80,7 @@ public class CGlenzScene : CScene
         InitializeCube();
     }
 
-    public void Start()
+    public override void Start()
     {
         base.Start();
         CFramework.Overlay.Visible = true;
@@ -282,13 +281,12 @@ public class CGlenzScene : CScene
         {
 			// The 0.5 per-index offset de-phases the cubes so they don't spin in lockstep.
 			float rotation = m_fRotation* 2.0f + 0.5f* i;
-            // Scale is applied after translation, so sin(rotation) scales the position as well as
-            // the size. Negative values mirror the cube through the origin, and values near zero
+            // sin(rotation) scales the size: negative values mirror the cube, values near zero
             // collapse it.
             mesh_mtx = Matrix.CreateRotationX(rotation) *
                  		Matrix.CreateRotationY(rotation) *
                  		Matrix.CreateRotationZ(rotation) *
-                		Matrix.CreateTranslation(m_glenzCubePosition[i]) * Matrix.CreateScale((float)Math.Sin(rotation));
+                		Matrix.CreateScale((float)Math.Sin(rotation)) * Matrix.CreateTranslation(m_glenzCubePosition[i]);
 
 
             // The projected points one unit above, below, right and left of the cube centre are

@@ -3,6 +3,8 @@ using Microsoft.Xna.Framework;
 
 public class CMath
 {
+    public const float PI = (float)Math.PI;
+
     public static bool IsParallel( Vector3 v0, Vector3 v1 )
     {
         // Vectors are treated as parallel when the squared length of their cross product is under

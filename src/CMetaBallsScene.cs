@@ -2,6 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Demo360;
 
 /// <summary>
 /// Each blob is accumulated into two alternating sets of four full-screen targets, and one lighting

@@ -1,16 +1,12 @@
 using System;
 using Demo360;
 using MercuryParticleEngine;
-using MercuryParticleEngine.Extensions;
-using MercuryParticleEngine.Graphics;
 using MercuryParticleEngine.Modifiers;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
-using Microsoft.Xna.Framework.Design;
 
 using Microsoft.Xna.Framework;
 

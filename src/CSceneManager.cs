@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
@@ -102,7 +101,7 @@ public class CSceneManager: CObject
   /****************************************************************************
   * AddScene                                                                  *
   ****************************************************************************/
-  public void AddScene(CScene scene, float duration, CTransition transition, CPostProcess.EFFECT effect,String scene_name)
+  public void AddScene(CScene scene, float duration, CTransition transition, CPostProcess.EFFECT effect,String scene_name = "")
   {
     SceneInfo info = new SceneInfo();
     info.m_Scene = scene;
@@ -388,9 +387,9 @@ public class CSceneManager: CObject
     }
     else
     {
-      // With no transition the finished scene texture is copied opaquely.
+      // With no transition the finished scene texture is copied opaquely at screen size.
       CFramework.GraphicsDevice.RenderState.AlphaBlendEnable = false;
-      CGfxHelper.DrawQuad(m_SceneTexture.GetTexture(), ul, lr, Color.White);
+      CGfxHelper.DrawQuad(m_SceneTexture.GetTexture(), Vector2.Zero, new Vector2(CFramework.ScreenWidth, CFramework.ScreenHeight), Color.White);
     }
     #endregion
   }

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Demo360;
 
@@ -156,8 +155,8 @@ public class CSmurfScene : CScene
 	{
 		base.Stop();
 	
-		// The path keeps running if this scene is still the active one.
-		if (CFramework.SceneManager.ActiveScene != this)
+		// The path keeps running if this scene is also the next one.
+		if (CFramework.SceneManager.NextActiveScene != this)
 			m_CameraPath.Enabled		= false;
 	}
 	

@@ -179,7 +179,7 @@ public class CStarwarsScene : CScene
     }
 
 
-    public void Start()
+    public override void Start()
     {
         base.Start();
         CFramework.Overlay.Visible      = true;

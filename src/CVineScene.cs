@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Demo360;
 
@@ -771,8 +770,8 @@ public class CVineScene : CScene
         public void AddSlice(Vector3 slice_pos, Vector3 direction)
         {
             // When the buffer is full, the last ring is carried over into slot 0 of the next
-            // buffer so the tube has no gap. The copied vertices come from prev slot 0, while the
-            // origin, radius and directions come from its last slot.
+            // buffer so the tube has no gap: its vertices, origin, radius and directions all come
+            // from the previous buffer's last slot.
             if (m_Buffer[m_WorkBuffer].m_VineLength > (MAX_SLICES-1))
             {
                 int prev_buffer = m_WorkBuffer;
@@ -788,7 +787,7 @@ public class CVineScene : CScene
 
                 for (int j = 0; j < NUM_SLICE_POINTS; j++)
                 {
-                    current.m_Verts[j] = prev.m_Verts[j];
+                    current.m_Verts[j] = prev.m_Verts[j + i * NUM_SLICE_POINTS];
                     current.m_SliceInfo[0].m_Position[j] = prev.m_SliceInfo[i].m_Position[j];
                 }
             }

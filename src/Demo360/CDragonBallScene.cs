@@ -3,13 +3,9 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 
-using CommonLib;
-using CommonLib.Collections;
 
 namespace Demo360
 {
@@ -194,7 +190,7 @@ namespace Demo360
                 m_bgTex, new Vector2(0, COverlay.BAR_HEIGHT),
                 new Vector2(
                     CFramework.ScreenWidth,
-                    CFramework.ScreenWidth - COverlay.BAR_HEIGHT
+                    CFramework.ScreenHeight - 2 * COverlay.BAR_HEIGHT
                 ),
 
                 Color.White
@@ -224,9 +220,7 @@ namespace Demo360
                     0.0f, 0.0f, 0.0f, 1.0f
                 );
                 
-                // Ball 0 divides by zero here; in float this gives an infinite or NaN angle rather
-                // than throwing.
-                Matrix matRotation = Matrix.CreateRotationX( m_fRotation ) * Matrix.CreateRotationY( m_fRotation * (float)i ) * Matrix.CreateRotationZ( m_fRotation / (float)i );
+                Matrix matRotation = Matrix.CreateRotationX( m_fRotation ) * Matrix.CreateRotationY( m_fRotation * (float)i ) * Matrix.CreateRotationZ( m_fRotation / (float)(i + 1) );
                 Matrix matTranslate = Matrix.CreateTranslation( m_vecBallPosition[i] );
 
                 // Rotation and scale apply in object space before translation, so the squash stays

@@ -2,12 +2,8 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
 namespace Demo360
 {
@@ -211,9 +207,8 @@ namespace Demo360
         {
             if (CUserSettings.Audio)
             {
-                // Assumes a track was started; m_MusicTrack is null after StopMusic until
-                // PlayMusic runs again.
-                if ( m_MusicTrack.IsPlaying )
+                // m_MusicTrack is null after StopMusic until PlayMusic runs again.
+                if ( m_MusicTrack != null && m_MusicTrack.IsPlaying )
                 {
                     m_MusicTrack.Stop(AudioStopOptions.AsAuthored);
                 }
@@ -432,6 +427,7 @@ namespace Demo360
                 {
                     m_OldMusicTrack = m_MusicTrack;
                     m_OldMusicTrackName = m_MusicTrackName;
+                    m_fOldMusicVolume = m_fMusicVolume;
                     m_MusicTrack = null;
                 }
             }
