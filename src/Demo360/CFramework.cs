@@ -383,9 +383,21 @@ namespace Demo360
 
         static public void TakeScreenshot()
         {
+            // The folder is made on first use; the images are numbered in the order drawn.
+            if (m_ScreenshotPath == null)
+            {
+                m_ScreenshotPath = "Screenshots";
+                System.IO.Directory.CreateDirectory(m_ScreenshotPath);
+            }
+            ResolveTexture2D screenshot = new ResolveTexture2D(GraphicsDevice, ScreenWidth, ScreenHeight, 1, SurfaceFormat.Color);
+            GraphicsDevice.ResolveBackBuffer(screenshot);
+            screenshot.Save(System.IO.Path.Combine(m_ScreenshotPath, "screenshot" + m_ScreenshotNum.ToString("00000") + ".bmp"), ImageFileFormat.Bmp);
+            screenshot.Dispose();
+            ++m_ScreenshotNum;
         }
         static public void Log(string message, params object[] args)
         {
+            Console.WriteLine(message, args);
         }
 
         /// <summary>
