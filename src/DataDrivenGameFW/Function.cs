@@ -275,10 +275,8 @@ namespace DataDrivenGameFW
                             }
                         case "ConvertWorldToScreen":
                             {
-                                // WorldOffset's value is itself the argument name passed to the
-                                // resolver, so the command's value acts as an indirection to the
-                                // real offset.
-                                Vector2? worldOffset = p_Command.ResolveArgumentVector(owner, p_Command.GetArgument("WorldOffset"), false);
+                                // WorldOffset is a literal "x,y" or the name of an owner parameter.
+                                Vector2? worldOffset = p_Command.ResolveArgumentVector(owner, "WorldOffset", false);
 
                                 // Screen position is derived as world position minus the offset,
                                 // so calling this after world moves keeps drawing in step with the

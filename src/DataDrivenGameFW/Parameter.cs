@@ -88,7 +88,7 @@ namespace DataDrivenGameFW
                     break;
 
                 case "Object":
-                    Value = element.GetAttribute("Name");
+                    Value = null;
                     break;
             }
 
