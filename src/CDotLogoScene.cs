@@ -40,6 +40,11 @@ public class CDotLogoScene : CScene
 
     private float m_fTimer;
     private int m_NumVisibleDots;
+    /// <summary>
+    /// Share of the logo's dots revealed so far, 0 to 1; static so the framework can read it
+    /// through GetColor.
+    /// </summary>
+    static float m_fDotsRevealed;
 
     public CDotLogoScene()
     {
@@ -216,11 +221,22 @@ public class CDotLogoScene : CScene
         {
             m_NumVisibleDots = m_bgTex.Width * m_bgTex.Height;
         }
+        m_fDotsRevealed = (float)m_NumVisibleDots / (m_bgTex.Width * m_bgTex.Height);
 
         // Update each dot position
         for (int i = 0; i < m_NumVisibleDots; i++)
         {
             m_Verts[i].Position = CMath.BlendTwoVariables(m_Verts[i].Position, m_Destination[i], 2.4f, time);
         }
+    }
+
+    /// <summary>
+    /// Colour of the framework's top bar while the intro shows: black at the start, rising to white
+    /// as the logo's dots arrive.
+    /// </summary>
+    public static Color GetColor()
+    {
+        byte level = (byte)(255 * m_fDotsRevealed);
+        return new Color(level, level, level);
     }
 }

@@ -152,7 +152,7 @@ public class CDummyParticlesScene : CScene
 
             _scroller2.ApplyController(new Controllers.TimedTriggerController(20));
 
-            _scroller.ApplyModifier(new Modifiers.OpacityModifier(0.3f, 1f));
+            _scroller2.ApplyModifier(new Modifiers.OpacityModifier(0.3f, 1f));
 
             // SPRAY
             _fireworks = new Emitters.SprayEmitter(_system, 500, MathHelper.Pi, MathHelper.PiOver4);

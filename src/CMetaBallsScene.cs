@@ -24,6 +24,7 @@ public class CMetaBallsScene : CScene
 	int m_RT_Old_Buffer = 4;
 	int m_RT_Buffer;
 	RenderTarget2D m_TexBlank;
+	float m_fTimer;
 
 	private class CRenderTargetSet
 	{
@@ -385,12 +386,13 @@ public class CMetaBallsScene : CScene
 		CCamera.ManualControl( m_Camera, 16, 64, time );
 
 		// Animated blobs
-		float fCicle = (float)( 1.0 + Math.Cos( 2.0 * Math.PI * time / 8.0 ) );
+		m_fTimer += time;
+		float fCicle = (float)( 1.0 + Math.Cos( 2.0 * Math.PI * m_fTimer / 8.0 ) );
 		// fCicle = 1 + cos(2πt/8) goes from 2 at t = 0 to 0 at t = 4 and back to 2 by t = 8. Blobs
-		// 1 and 3 follow the same path.
+		// 1 to 4 swing out along +Y, -X, +X and -Y.
 		m_BlobPoints[1].m_Pos.Y = fCicle;
 		m_BlobPoints[2].m_Pos.X = - fCicle;
-		m_BlobPoints[3].m_Pos.Y = fCicle;
+		m_BlobPoints[3].m_Pos.X = fCicle;
 		m_BlobPoints[4].m_Pos.Y = - fCicle;
 
 		m_BlobPoints[5].m_Pos.X = fCicle;

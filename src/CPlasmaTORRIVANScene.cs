@@ -7,8 +7,8 @@ using Microsoft.Xna.Framework.Input;
 using Demo360;
 
 /// <summary>
-/// Scene that scrolls the text from Update across a 256x256 texture through the nested effect
-/// class, then draws it over a blurred colour gradient.
+/// Scene that runs a plasma and scrolls the text from Update across 256x256 textures through the
+/// nested effect class, then draws the scroller over the plasma and a blurred colour gradient.
 /// </summary>
 public class CPlasmaTORRIVANScene : CScene
 {
@@ -296,6 +296,8 @@ public class CPlasmaTORRIVANScene : CScene
         CFramework.PostProcess.Render(CPostProcess.EFFECT.COLOR_GBLUR_H);
         CFramework.PostProcess.End();
 
+        // The plasma fills the space between the bars, under the gradient and the scroller.
+        CGfxHelper.DrawQuad(m_renderTexture2, new Vector2(0, COverlay.BAR_HEIGHT), new Vector2(CFramework.ScreenWidth, CFramework.ScreenHeight - 2 * COverlay.BAR_HEIGHT), Color.White);
         Color color0 = new Color(0, 0, 0, 255);
         Color color1 = new Color(197, 246, 100, 200);
         // The gradient fills the area between the top and bottom overlay bars, hence the height of
@@ -310,6 +312,7 @@ public class CPlasmaTORRIVANScene : CScene
 
     public override void Update(float time)
     {
+        m_TORRIVAN_2DEffect2.TORRIVAN_Plasma((long)(time), ref m_renderTexture2, 3, 4, 5);
         // Mode 16 selects the curved, sine-shifted scroll; 16 and 24 are the glyph width and
         // height in the font strip.
         m_TORRIVAN_2DEffect1.TORRIVAN_Scrolling((long)(time), ref m_renderTexture1, 16, " a little scrolltext to add on top of the plasma stuff,, the colors can be changed just look at the code....... let's wrap....", 16, 24);
@@ -634,8 +637,8 @@ public class CPlasmaTORRIVANScene : CScene
                     if (cos3 >= 256) cos3 = 0;
 
                     // Four table values of 0..64 add up to 0..256 and are used as the colour
-                    // index.
-                    int c = pcolor[cosinus[j + cos2] + cosinus[j + i] + cosinus[i + cos1] + cosinus[i + cos3]];
+                    // index; a sum of 256 takes the last entry.
+                    int c = pcolor[Math.Min(cosinus[j + cos2] + cosinus[j + i] + cosinus[i + cos1] + cosinus[i + cos3], 255u)];
                     Plot(j, i, c);
                 }
             Affiche(ref p_oTex);

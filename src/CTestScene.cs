@@ -80,6 +80,8 @@ public class CTestScene : CScene
     /// </summary>
     public override void Stop()
     {
+        // As in CScene.Stop, a scene that follows itself keeps running with what it has.
+        if (CFramework.SceneManager.NextActiveScene == this) return;
         m_Camera.Dispose();
         m_Camera = null;
         m_CubeMapTexture.Dispose();

@@ -108,20 +108,20 @@ namespace Demo360
             CScene vinescroller = new CVineScene();
             CScene tunnelScene = new CTunnelScene();
             CScene zoomscroller = new CZoomTextScene();
-            CScene ringsScene = new CRingsScene();
+            CScene ringsScene = new CDummyParticlesScene();
             CScene jellyScene = new CJellyCubeScene();
             CScene chessboardScene = new CChessboardScene();
             CScene lankyScene = new CSmurfScene();
             CScene bugsScene = new CBugsScene();
             CScene leafLogo = new CLeafLogoScene();
             CScene startupLogo = new CLogoScene();
-            CScene demoIntro = new CIntroScene();
-            CScene abstractScene = new CAbstractScene();
+            CScene demoIntro = new CDotLogoScene();
+            CScene abstractScene = new CMetaBallsScene();
             CScene dotballScene = new CDotBallScene();
             CScene dragonballScene = new CDragonBallScene();
             CScene glenzScene = new CGlenzScene();
-            CScene deformScene = new CObjectDeformScene();
-            CScene plasmaScene = new CPlasmaScene();
+            CScene deformScene = new CTestScene();
+            CScene plasmaScene = new CPlasmaTORRIVANScene();
             CScene amigaReset = new CAmigaReset();
             CScene greetingsScene = new CGreetingsScene();
             CScene logo3DScene = new C3DLogoScene();
@@ -369,8 +369,8 @@ namespace Demo360
             }
 
             // A 20 pixel bar across the top, tinted by the intro, left out during the reset scene.
-            if (SceneManager.ActiveScene is CIntroScene) {
-                CGfxHelper.DrawQuad(Vector2.Zero, new Vector2(ScreenWidth, 20), CIntroScene.GetColor());
+            if (SceneManager.ActiveScene is CDotLogoScene) {
+                CGfxHelper.DrawQuad(Vector2.Zero, new Vector2(ScreenWidth, 20), CDotLogoScene.GetColor());
             }
             else if (SceneManager.ActiveScene is CAmigaReset )
             {
