@@ -123,7 +123,6 @@ public class CPostProcess
         m_Effect.CurrentTechnique = m_Effect.Techniques[effect.ToString()];
         m_Effect.Parameters["g_Texture"].SetValue(read_texture);
         m_Effect.Parameters["g_OriginalTexture"].SetValue(m_OriginalTarget.GetTexture());
-        m_Effect.Parameters["g_vTexelSize"].SetValue(new Vector2(1.0f / read_texture.Width, 1.0f / read_texture.Height));
         m_Effect.Parameters["g_fBlurAmount"].SetValue(m_fBlurAmount);
         m_Effect.Parameters["g_fBrightPassLuminance"].SetValue(m_fBrightPassLuminance);
 

@@ -10,13 +10,11 @@ using Microsoft.Xna.Framework;
 namespace Microsoft.Xna.Framework.Graphics
 {
     /// <summary>
-    /// Base of the device resources; Dispose only marks the resource (using it afterwards is harmless).
+    /// Base of the device resources; Dispose frees nothing, so using a resource afterwards is harmless.
     /// </summary>
     public abstract class GraphicsResource : IDisposable
     {
-        public bool IsDisposed { get; private set; }
-
-        public void Dispose() { IsDisposed = true; }
+        public void Dispose() { }
     }
 
     /// <summary>
@@ -252,17 +250,12 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void SetValue(bool value) { m_Value = value; }
         public void SetValue(float value) { m_Value = value; }
-        public void SetValue(Vector2 value) { m_Value = value; }
         public void SetValue(Vector3 value) { m_Value = value; }
         public void SetValue(Vector4 value) { m_Value = value; }
         public void SetValue(Matrix value) { m_Value = value; }
         public void SetValue(Texture value) { m_Value = value; }
 
-        public bool GetValueBoolean() { return Get<bool>(); }
         public float GetValueSingle() { return Get<float>(); }
-        public Vector3 GetValueVector3() { return Get<Vector3>(); }
-        public Vector4 GetValueVector4() { return Get<Vector4>(); }
-        public Matrix GetValueMatrix() { return Get<Matrix>(); }
         public Texture2D GetValueTexture2D() { return m_Value as Texture2D; }
 
         internal object Value { get { return m_Value; } }
