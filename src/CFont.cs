@@ -18,9 +18,8 @@ public class CFont
         m_iAdvance = advance;
         m_RemapTable = remap_table;
 
+        // The same effect as CGfxHelper's, whose Init sets its screen-pixel projection.
         m_Effect2D = CGfxHelper.ContentManager.Load<Effect>("Media\\Shaders\\2d");
-        // Top-left origin with y pointing down, so glyph positions are in screen pixels.
-        m_Effect2D.Parameters["g_OrthogonalMatrix"].SetValue(Matrix.CreateOrthographicOffCenter(0.0f, (float)CFramework.ScreenWidth, (float)CFramework.ScreenHeight, 0.0f, 0.0f, 1000.0f));
 
         m_VertexDeclPosColTex = new VertexDeclaration(CFramework.GraphicsDevice, VertexPosColorTex.VertexElements);
         m_VertsPosColTex = new VertexPosColorTex[4];
