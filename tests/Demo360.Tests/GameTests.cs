@@ -22,7 +22,7 @@ public class GameTests
         return play;
     }
 
-    private static void Run(CFramework game, int frames, Keys? key)
+    internal static void Run(CFramework game, int frames, Keys? key)
     {
         for (int i = 0; i < frames; i++)
         {

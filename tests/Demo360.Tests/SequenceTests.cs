@@ -33,7 +33,7 @@ public class SequenceTests
         }
     }
 
-    static CScene SkipTo<T>(CFramework game) where T : CScene
+    internal static CScene SkipTo<T>(CFramework game) where T : CScene
     {
         while (!(CFramework.SceneManager.ActiveScene is T))
         {
@@ -42,7 +42,7 @@ public class SequenceTests
         return CFramework.SceneManager.ActiveScene;
     }
 
-    static object Field(object o, string name)
+    internal static object Field(object o, string name)
     {
         return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
     }
