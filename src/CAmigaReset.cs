@@ -36,6 +36,7 @@ public class CAmigaReset : CScene
     {
         base.Start();
         CFramework.Overlay.Visible = false;
+        m_fRotation = 0;
         reset = true;
         go_crunch = false;
         go_oldskool = false;

@@ -158,6 +158,9 @@ public class CDotBallScene : CScene
         m_vecBallVelocity = null;
 
         m_EffectDotBall.Dispose();
+        vertexBuffer.Dispose();
+        indexBuffer.Dispose();
+        m_VertexDecl.Dispose();
 
         base.Stop();
     }
@@ -180,7 +183,7 @@ public class CDotBallScene : CScene
         CFramework.GraphicsDevice.RenderState.CullMode = CullMode.None;
 
         // Draw Background
-        CGfxHelper.DrawQuad(m_bgTex, new Vector2(0, COverlay.BAR_HEIGHT), new Vector2(CFramework.ScreenWidth, CFramework.ScreenWidth - COverlay.BAR_HEIGHT), Color.White);
+        CGfxHelper.DrawQuad(m_bgTex, new Vector2(0, COverlay.BAR_HEIGHT), new Vector2(CFramework.ScreenWidth, CFramework.ScreenHeight - 2 * COverlay.BAR_HEIGHT), Color.White);
         CFramework.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
 
         for (int i = 0; i < BALLS; i++)
@@ -189,7 +192,7 @@ public class CDotBallScene : CScene
             CFramework.GraphicsDevice.RenderState.PointSize = 2.0f + (float)Math.Sin(angle * (i * 0.025f)) * 3.5f;
 
             // The index multiplies the spin, so each ball rotates at its own rate.
-            Matrix RotMatrix        = Matrix.CreateRotationX(m_fRotation) * Matrix.CreateRotationY(m_fRotation * i) * Matrix.CreateRotationZ(m_fRotation / i);
+            Matrix RotMatrix        = Matrix.CreateRotationX(m_fRotation) * Matrix.CreateRotationY(m_fRotation * i) * Matrix.CreateRotationZ(m_fRotation / (i + 1));
             Matrix TransMatrix      = Matrix.CreateTranslation(m_vecBallPosition[i]);
             // Scale first, then rotate, then move to the ball position. Another order would change
             // the size of the offset or the orbit.

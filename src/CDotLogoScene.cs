@@ -137,6 +137,10 @@ public class CDotLogoScene : CScene
     {
         m_OldskoolEffect.Dispose();
         m_OldskoolEffect = null;
+        m_SpriteBatch.Dispose();
+        m_SpriteBatch = null;
+        m_VertexDecl.Dispose();
+        m_VertexDecl = null;
     }
 
     public override void Render()

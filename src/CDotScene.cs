@@ -162,7 +162,7 @@ public class CDotScene : CScene
 
     public override void Stop()
     {
-        base.Start();
+        base.Stop();
     }
 
     
@@ -202,7 +202,7 @@ public class CDotScene : CScene
             // each other over time.
             mesh_mtx = Matrix.CreateRotationX(m_fRotation) *
                 Matrix.CreateRotationY(m_fRotation * i) *
-                Matrix.CreateRotationZ(m_fRotation / i) *
+                Matrix.CreateRotationZ(m_fRotation / (i + 1)) *
                 Matrix.CreateTranslation(new Vector3(
                 8.27f * (float)Math.Cos(i - m_fRotation), 
                 5.46f * (float)Math.Sin(i + m_fRotation),

@@ -219,6 +219,10 @@ public class CGlenzScene : CScene
         PreGlenzEffect = null;
         PostGlenzEffect.Dispose();
         PostGlenzEffect = null;
+        vertexBuffer.Dispose();
+        indexBuffer.Dispose();
+        postGlenzVtxDeclaration.Dispose();
+        glenzEffectVertexDeclaration.Dispose();
     }
 
     public override void Update(float time)

@@ -133,6 +133,17 @@ public class CGreetingsScene : CScene
     {
         m_BigGameboy.Dispose();
         m_BigGameboy = null;	
+
+        // Start has already run again if this scene is also the next one.
+        if (CFramework.SceneManager.NextActiveScene != this)
+        {
+            m_2DGame.Enabled    = false;
+            m_2DGame.Visible    = false;
+            m_GameEffect.Dispose();
+            m_GameVertDecl.Dispose();
+        }
+
+        base.Stop();
     }
 
     ~CGreetingsScene()
@@ -316,9 +327,8 @@ public class CGreetingsScene : CScene
 
                 CFramework.GraphicsDevice.VertexDeclaration = m_GameVertDecl;
 
-                // BasicEffect.Alpha is a 0-1 float; here it is only ever reached with
-                // m_GameBoyAlpha equal to 255.
-                m_GameEffect.Alpha = m_GameBoyAlpha;
+                // BasicEffect.Alpha is a 0-1 float, so the byte alpha is scaled down.
+                m_GameEffect.Alpha = m_GameBoyAlpha / 255.0f;
                 m_GameEffect.VertexColorEnabled     = true;
                 m_GameEffect.View = m_Camera.ViewMtx;
                 m_GameEffect.Projection = m_Camera.ProjectionMtx;

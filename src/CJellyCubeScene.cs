@@ -37,6 +37,10 @@ public partial class CJellyCubeScene : CScene
 
 	public static Effect m_JellyShader;
 	public static Effect m_PointSpriteShader;
+	/// <summary>
+	/// The scene that loaded the shared shaders last; only it releases them.
+	/// </summary>
+	static CJellyCubeScene m_ShaderOwner;
 
 	static VertexPositionColor[] m_BallPoints;
 
@@ -62,6 +66,7 @@ public partial class CJellyCubeScene : CScene
 		new Color(158, 197, 80, 128), new Color(158, 197, 80, 128), new Color(158, 197, 80, 128)};
 
 		m_JellyShader = m_ContentManager.Load<Effect>("Media\\Shaders\\jelly");
+		m_ShaderOwner = this;
 
 		for (int i = 0; i < NUM_CUBES; i++)
 		{
@@ -135,12 +140,17 @@ public partial class CJellyCubeScene : CScene
 		m_BackgroundTexture = null;
 		m_Camera.Dispose();
 		m_Camera = null;
-		m_JellyShader.Dispose();
-		m_JellyShader = null;
 		m_BallTexture.Dispose();
 		m_BallTexture = null;
-		m_PointSpriteShader.Dispose();
-		m_PointSpriteShader = null;
+		m_VertexDeclaration.Dispose();
+		m_PointSpriteVertexDecl.Dispose();
+		if (m_ShaderOwner == this)
+		{
+			m_JellyShader.Dispose();
+			m_JellyShader = null;
+			m_PointSpriteShader.Dispose();
+			m_PointSpriteShader = null;
+		}
 
 		for (int i = 0; i < NUM_CUBES; i++)
 		{

@@ -167,6 +167,8 @@ public class CSmurfScene : CScene
 		m_CubeMapTexture.Dispose();	m_CubeMapTexture = null;
 		m_SkyCubeEffect.Dispose();	m_SkyCubeEffect = null;
 		m_DispersionEffect.Dispose();m_DispersionEffect = null;
+		m_ReadTarget.Dispose();		m_ReadTarget = null;
+		m_WriteTarget.Dispose();	m_WriteTarget = null;
 		for(int iObject=0;iObject<m_Object.Length;iObject++)
 		{
 			m_Object[iObject].m_Model = null;

@@ -194,6 +194,9 @@ public class CStarwarsScene : CScene
 
         StarwarsEffect.Dispose();
         StarwarsEffect = null;
+        m_ScrollTarget[0].Dispose();
+        m_ScrollTarget[1].Dispose();
+        StarWarsVtxDeclaration.Dispose();
     }
 
 

@@ -36,7 +36,7 @@ public class CTunnelScene : CScene
 
     static VertexDeclaration m_VertexDecl;
     static VertexPositionNormalTexture[] m_Verts;
-    static BasicEffect m_EffectTunnel;
+    BasicEffect m_EffectTunnel;
 
     private float m_fRotation;
 
@@ -339,14 +339,14 @@ public class CTunnelScene : CScene
 
         // Slice k sits at model z = -k and is shifted by M43, so slice M43+4 lands near world z =
         // -4. With m_fRotation 1, M43 is 10, test is 14, and vertices 56 to 59 are averaged.
-        test = ((int)mesh_mtx.M43 + 4);
+        test = ((int)mesh_mtx.M43 + 4) % MAX_SLICES;
 
         float cenX = 0.0f;
         float cenY = 0.0f;
         for (int i = 0; i < 4; i++)
         {
-            // Only vertices 0 to 1603 are written; rings past 400 read as zero, and test above
-            // 3199 runs off the array.
+            // Only vertices 0 to 1603 are written; test wraps at MAX_SLICES, so it stays on the
+            // written rings.
             cenX = (cenX + m_Verts[(test * 4) + i].Position.X);
             cenY = (cenY + m_Verts[(test * 4) + i].Position.Y);
         }

@@ -143,9 +143,8 @@ public class CZoomTextScene : CScene
 			// 一番目のオブジェクトの位置を求める
 			float pos_time = GetSmoothedTime( m_fPositionTime );
 			float time = GetSmoothedTime( m_fSmoothTime );
-			// Arguments are passed in (pos_time, time) order. The method's time, which drives
-			// scale, therefore receives the position clock, and pos_time receives the size clock.
-			mtx = m_TextInfo[ m_nTextIdx ].GetPrevMatrix( m_TextInfo[ m_nTextIdx + 1 ], pos_time, time );
+			// The size clock drives scale, the position clock rotation and translation.
+			mtx = m_TextInfo[ m_nTextIdx ].GetPrevMatrix( m_TextInfo[ m_nTextIdx + 1 ], time, pos_time );
 		}
 		// 現在の文字を表示
 		DrawText( m_nTextIdx, mtx, m_TextColor );

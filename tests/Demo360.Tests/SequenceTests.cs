@@ -167,5 +167,15 @@ public class SequenceTests
         Assert.Contains(pixels, pixel => pixel != 0);
         Skip(game);
         AssertStopped(plasma);
+
+        // Greetings: its 2D game stops with it.
+        CScene greetings = SkipTo<CGreetingsScene>(game);
+        Run(game, 10);
+        AssertRunning(greetings);
+        DrawableGameComponent play = (DrawableGameComponent)Field(greetings, "m_2DGame");
+        Assert.True(play.Enabled && play.Visible);
+        Skip(game);
+        AssertStopped(greetings);
+        Assert.False(play.Enabled || play.Visible);
     }
 }
