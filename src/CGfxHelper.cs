@@ -233,10 +233,10 @@ public static class CGfxHelper
     public static void DrawQuad(Texture2D texture, Vector2 pos, Vector2 size, float rotation, Color col0, Color col1, Color col2, Color col3)
     {
         // rotated points
-        Vector2 p0 = CMath.Rotate(new Vector2(0 - size.X * 0.5f, 0 - size.Y * 0.5f), rotation);
-        Vector2 p1 = CMath.Rotate(new Vector2(0 - size.X * 0.5f, 0 + size.Y * 0.5f), rotation);
-        Vector2 p2 = CMath.Rotate(new Vector2(0 + size.X * 0.5f, 0 - size.Y * 0.5f), rotation);
-        Vector2 p3 = CMath.Rotate(new Vector2(0 + size.X * 0.5f, 0 + size.Y * 0.5f), rotation);
+        Vector2 p0 = CMath.Rotate(new Vector2(0 - size.X * 0.5f, 0 + size.Y * 0.5f), rotation);
+        Vector2 p1 = CMath.Rotate(new Vector2(0 - size.X * 0.5f, 0 - size.Y * 0.5f), rotation);
+        Vector2 p2 = CMath.Rotate(new Vector2(0 + size.X * 0.5f, 0 + size.Y * 0.5f), rotation);
+        Vector2 p3 = CMath.Rotate(new Vector2(0 + size.X * 0.5f, 0 - size.Y * 0.5f), rotation);
 
         m_VertsPosColTex[0].Color = col1;
         m_VertsPosColTex[1].Color = col0;
@@ -277,10 +277,10 @@ public static class CGfxHelper
         Vector2 tex3 = m_VertsPosColTex[3].Tex;
 
         // rotated points
-        Vector2 p0 = CMath.Rotate(new Vector2(0 - size.X * 0.5f, 0 - size.Y * 0.5f), rotation);
-        Vector2 p1 = CMath.Rotate(new Vector2(0 - size.X * 0.5f, 0 + size.Y * 0.5f), rotation);
-        Vector2 p2 = CMath.Rotate(new Vector2(0 + size.X * 0.5f, 0 - size.Y * 0.5f), rotation);
-        Vector2 p3 = CMath.Rotate(new Vector2(0 + size.X * 0.5f, 0 + size.Y * 0.5f), rotation);
+        Vector2 p0 = CMath.Rotate(new Vector2(0 - size.X * 0.5f, 0 + size.Y * 0.5f), rotation);
+        Vector2 p1 = CMath.Rotate(new Vector2(0 - size.X * 0.5f, 0 - size.Y * 0.5f), rotation);
+        Vector2 p2 = CMath.Rotate(new Vector2(0 + size.X * 0.5f, 0 + size.Y * 0.5f), rotation);
+        Vector2 p3 = CMath.Rotate(new Vector2(0 + size.X * 0.5f, 0 - size.Y * 0.5f), rotation);
 
         m_VertsPosColTex[0].Color = col1;
         m_VertsPosColTex[1].Color = col0;

@@ -211,8 +211,8 @@ public class COverlay : CObject
                 m_fLetter += WRITER_SPEED * time;
                 n_letter = (int)m_fLetter;
                 // 16 sub-steps per letter: at WRITER_SPEED 128 that is 8 letters a second, so 0.5
-                // s gives 64 sub-steps and 4 letters.
-                NUMLETTERS = n_letter >> 4;
+                // s gives 64 sub-steps and 4 letters. A long step stops at the last letter.
+                NUMLETTERS = Math.Min(n_letter >> 4, m_LongSceneName.Length);
 
                 m_fCubeAlpha += 1.0f * time;
                 if (m_fCubeAlpha > 1.0f) m_fCubeAlpha = 1.0f;

@@ -24,12 +24,12 @@ public struct VertexPosColorNormal
 
     public static bool operator !=(VertexPosColorNormal left, VertexPosColorNormal right)
     {
-        return !(left.GetHashCode() == right.GetHashCode());
+        return !(left == right);
     }
 
     public static bool operator ==(VertexPosColorNormal left, VertexPosColorNormal right)
     {
-        return left.GetHashCode() == right.GetHashCode();
+        return left.m_Pos == right.m_Pos && left.m_Color == right.m_Color && left.m_Normal == right.m_Normal;
     }
 
     public override bool Equals(object obj)
@@ -95,12 +95,12 @@ public struct VertexPosColorTex
 
     public static bool operator !=(VertexPosColorTex left, VertexPosColorTex right)
     {
-        return !(left.GetHashCode() == right.GetHashCode());
+        return !(left == right);
     }
 
     public static bool operator ==(VertexPosColorTex left, VertexPosColorTex right)
     {
-        return left.GetHashCode() == right.GetHashCode();
+        return left.m_Pos == right.m_Pos && left.m_Color == right.m_Color && left.m_Tex == right.m_Tex;
     }
 
     public override bool Equals(object obj)
@@ -284,6 +284,7 @@ public class CBugsScene : CScene
   {
     base.Start();
     m_BugList = new System.Collections.ArrayList();
+    m_fCountDown = 0.0f;
     m_fSpawnTime = 0.0f;
     m_fTimeBetweenSpawn = 0.5f;
     // Stop of CAmigaReset sets MusicSync back to true.

@@ -157,7 +157,7 @@ public class CTileTransition : CTransition
 		{
 			// Cos - 1 runs from 0 to -2, moving the tile up by as much as 1.5 screen heights; it
 			// starts slowly and then speeds up.
-			pos.Y -= CFramework.ScreenHeight * 0.75f * ((float)Math.Cos(FALL_SPEED * time) - 1.0f);
+			pos.Y += CFramework.ScreenHeight * 0.75f * ((float)Math.Cos(FALL_SPEED * time) - 1.0f);
 		}
 
 		Vector2 tl = CMath.Rotate(new Vector2(-TILE_SIZE/2, -TILE_SIZE/2), rot);

@@ -57,8 +57,8 @@ public struct VertexPosTex3
     }
 
     /// <summary>
-    /// Both equality operators compare only these combined hash codes, so == and != always give
-    /// opposite results.
+    /// Combines the fields' hash codes; the equality operators compare the fields themselves, so
+    /// == and != always give opposite results.
     /// </summary>
     public override int GetHashCode()
     {
@@ -67,12 +67,12 @@ public struct VertexPosTex3
 
     public static bool operator !=(VertexPosTex3 left, VertexPosTex3 right)
     {
-        return left.GetHashCode() != right.GetHashCode();
+        return !(left == right);
     }
 
     public static bool operator ==(VertexPosTex3 left, VertexPosTex3 right)
     {
-        return left.GetHashCode() == right.GetHashCode();
+        return left.m_Pos == right.m_Pos && left.m_Tex == right.m_Tex;
     }
 
     public override bool Equals(object obj)
@@ -148,12 +148,12 @@ public struct VertexPosTexTex
 
     public static bool operator !=(VertexPosTexTex left, VertexPosTexTex right)
     {
-        return left.GetHashCode() != right.GetHashCode();
+        return !(left == right);
     }
 
     public static bool operator ==(VertexPosTexTex left, VertexPosTexTex right)
     {
-        return left.GetHashCode() == right.GetHashCode();
+        return left.pos == right.pos && left.tex0 == right.tex0 && left.tex1 == right.tex1;
     }
 
     public override bool Equals(object obj)
@@ -217,12 +217,12 @@ public struct VertexPosNormal
 
     public static bool operator !=(VertexPosNormal left, VertexPosNormal right)
     {
-        return left.GetHashCode() != right.GetHashCode();
+        return !(left == right);
     }
 
     public static bool operator ==(VertexPosNormal left, VertexPosNormal right)
     {
-        return left.GetHashCode() == right.GetHashCode();
+        return left.m_Pos == right.m_Pos && left.m_Normal == right.m_Normal;
     }
 
     public override bool Equals(object obj)
@@ -315,12 +315,12 @@ public struct VertexBlobScreenSpace
 
     public static bool operator !=(VertexBlobScreenSpace left, VertexBlobScreenSpace right)
     {
-        return left.GetHashCode() != right.GetHashCode();
+        return !(left == right);
     }
 
     public static bool operator ==(VertexBlobScreenSpace left, VertexBlobScreenSpace right)
     {
-        return left.GetHashCode() == right.GetHashCode();
+        return left.m_Pos == right.m_Pos && left.m_Tex == right.m_Tex && left.m_TexBack == right.m_TexBack && left.m_Size == right.m_Size && left.m_Color == right.m_Color;
     }
 
     public override bool Equals(object obj)
@@ -396,12 +396,12 @@ public struct VertexPointSprite
 
     public static bool operator !=(VertexPointSprite left, VertexPointSprite right)
     {
-        return left.GetHashCode() != right.GetHashCode();
+        return !(left == right);
     }
 
     public static bool operator ==(VertexPointSprite left, VertexPointSprite right)
     {
-        return left.GetHashCode() == right.GetHashCode();
+        return left.m_Pos == right.m_Pos && left.m_Color == right.m_Color && left.m_Tex == right.m_Tex && left.m_Size == right.m_Size;
     }
 
     public override bool Equals(object obj)

@@ -266,7 +266,7 @@ namespace Demo360
         {
             CFramework.GraphicsDevice.Vertices[0].SetSource(vertexBuffer,0, VertexPositionNormalTexture.SizeInBytes);
             CFramework.GraphicsDevice.Indices = triangleListIndexBuffer;
-            CFramework.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, xGrid * yGrid * 3, 0, (xGrid - 1) * (yGrid - 1) * 2);
+            CFramework.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, xGrid * yGrid, 0, (xGrid - 1) * (yGrid - 1) * 2);
 
         }
     }

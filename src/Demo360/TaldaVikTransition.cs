@@ -142,6 +142,7 @@ namespace Demo360
         public override void Stop()
         {
             base.Stop();
+            m_VertDecl.Dispose();
         }
         ///
         /// Update the transition

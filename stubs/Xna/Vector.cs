@@ -38,6 +38,8 @@ namespace Microsoft.Xna.Framework
         public static Vector2 operator *(Vector2 v, float s) { return new Vector2(v.X * s, v.Y * s); }
         public static Vector2 operator *(float s, Vector2 v) { return new Vector2(v.X * s, v.Y * s); }
         public static Vector2 operator /(Vector2 v, float s) { return new Vector2(v.X / s, v.Y / s); }
+        public static bool operator ==(Vector2 a, Vector2 b) { return a.X == b.X && a.Y == b.Y; }
+        public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
 
         public override string ToString() { return string.Format(CultureInfo.CurrentCulture, "{{X:{0} Y:{1}}}", X, Y); }
     }
@@ -88,6 +90,8 @@ namespace Microsoft.Xna.Framework
         public static Vector3 operator *(Vector3 v, float s) { return new Vector3(v.X * s, v.Y * s, v.Z * s); }
         public static Vector3 operator *(float s, Vector3 v) { return new Vector3(v.X * s, v.Y * s, v.Z * s); }
         public static Vector3 operator /(Vector3 v, float s) { return new Vector3(v.X / s, v.Y / s, v.Z / s); }
+        public static bool operator ==(Vector3 a, Vector3 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z; }
+        public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 
         public override string ToString() { return string.Format(CultureInfo.CurrentCulture, "{{X:{0} Y:{1} Z:{2}}}", X, Y, Z); }
     }
@@ -117,5 +121,7 @@ namespace Microsoft.Xna.Framework
 
         public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W); }
         public static Vector4 operator *(Vector4 v, float s) { return new Vector4(v.X * s, v.Y * s, v.Z * s, v.W * s); }
+        public static bool operator ==(Vector4 a, Vector4 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W; }
+        public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
     }
 }

@@ -55,6 +55,26 @@ public class CoreTests
         Assert.Same(original, post.OriginalTarget);
     }
 
+    static VertexPosColorTex[] QuadVertices()
+    {
+        return (VertexPosColorTex[])((VertexPosColorTex[])typeof(CGfxHelper).GetField("m_VertsPosColTex", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clone();
+    }
+
+    [Fact]
+    public void RotatedQuadsUnturnedLieAsThePlainQuad()
+    {
+        DemoHost.Start();
+        Texture2D texture = CGfxHelper.ContentManager.Load<Texture2D>("Media\\Textures\\test");
+        CGfxHelper.DrawQuad(texture, new Vector2(40, 35), new Vector2(20, 10), Color.White);
+        VertexPosColorTex[] plain = QuadVertices();
+
+        // the rotated overloads are placed by the centre
+        CGfxHelper.DrawQuad(texture, new Vector2(50, 40), new Vector2(20, 10), 0.0f, Color.White);
+        Assert.Equal(plain, QuadVertices());
+        CGfxHelper.DrawQuad(texture, new Vector2(50, 40), new Vector2(20, 10), 0.0f, 1.0f, 1.0f, Color.White, Color.White, Color.White, Color.White);
+        Assert.Equal(plain, QuadVertices());
+    }
+
     [Fact]
     public void FontsLookUpGlyphsUpperCasedAndSkipUnknownCharacters()
     {

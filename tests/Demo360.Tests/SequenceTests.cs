@@ -120,6 +120,19 @@ public class SequenceTests
     }
 
     [Fact]
+    public void CaptionTypedOverALongFrameStopsAtItsLastLetter()
+    {
+        CFramework game = DemoHost.Start();
+        SkipTo<RotoScene>(game);
+        game.Tick();
+
+        // one 5 s frame types more letters than the caption has
+        CFramework.Overlay.Update(5.0f);
+        game.Tick();
+        Assert.Equal("       WE DEFINE OLDSCHOOL       ".Length, Field(CFramework.Overlay, "NUMLETTERS"));
+    }
+
+    [Fact]
     public void JoinedScenesStartRunAndStopInTheirSlots()
     {
         CFramework game = DemoHost.Start();
