@@ -148,8 +148,12 @@ public class CGreetingsScene : CScene
 
     ~CGreetingsScene()
     {
-        m_Camera.Dispose();
-        m_Camera = null;
+        // The camera is shared; a later scene has its own.
+        if (m_GameboyScene == this)
+        {
+            m_Camera.Dispose();
+            m_Camera = null;
+        }
 
         m_2DGame.Dispose();
         m_2DGame = null;

@@ -258,10 +258,15 @@ public class CBugsScene : CScene
   /// </summary>
   public static System.Collections.ArrayList m_BugList;
   public static Texture2D m_BugTexture;
+  /// <summary>
+  /// The scene that loaded m_BugTexture last; only it releases it.
+  /// </summary>
+  static CBugsScene m_BugTextureOwner;
 
   public CBugsScene()
   {
     m_BugTexture = m_ContentManager.Load<Texture2D>(@"media\textures\bug_scene\bug");
+    m_BugTextureOwner = this;
     m_LogoTexture = m_ContentManager.Load<Texture2D>(@"media\textures\bug_scene\logo");
     m_RebootTexture = m_ContentManager.Load<Texture2D>(@"media\textures\bug_scene\reboot");
     m_Numbers = new Texture2D[6];
@@ -275,7 +280,10 @@ public class CBugsScene : CScene
   ~CBugsScene()
   {
     // Ensure textures are freed before content manager are freed
-    m_BugTexture.Dispose();
+    if (m_BugTextureOwner == this)
+    {
+        m_BugTexture.Dispose();
+    }
     m_LogoTexture.Dispose();
     m_RebootTexture.Dispose();
   }

@@ -35,6 +35,10 @@ public class CVineScene : CScene
     Effect m_MeshShader;
     VertexDeclaration m_VertexDecl;
     public static short[] m_IndexBuffer;
+    /// <summary>
+    /// The scene that built m_IndexBuffer last; only it drops it.
+    /// </summary>
+    static CVineScene m_IndexOwner;
 
     public static System.Random m_Random;
 
@@ -139,6 +143,7 @@ public class CVineScene : CScene
         m_VertexDecl = new VertexDeclaration(CFramework.GraphicsDevice, VertexPosColorNormal.VertexElements);
 
         m_IndexBuffer = new short[12288];
+        m_IndexOwner = this;
 
         // Builds a shared triangle-list index table for tubes of 8 points per ring: each
         // ring-to-ring segment uses 8 quads of 2 triangles, 6 indices per quad. 256 rings give 255
@@ -225,7 +230,10 @@ public class CVineScene : CScene
     {
         m_Camera.Dispose();
 
-        m_IndexBuffer = null;
+        if (m_IndexOwner == this)
+        {
+            m_IndexBuffer = null;
+        }
 
         m_VinePosition = null;
 
