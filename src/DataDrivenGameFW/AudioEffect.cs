@@ -28,19 +28,22 @@ namespace DataDrivenGameFW
             get { return m_sampleName; }
         }
 
+        private Cue m_cue;
+
         /// <summary>
-        /// Each call fetches a new Cue, so overlapping plays run independently.
+        /// Each call fetches a new Cue, so overlapping plays run independently; StopEffect stops
+        /// the latest.
         /// </summary>
         public void PlayEffect()
         {
-            Cue cue = AudioManager.GetSoundBank().GetCue(m_sampleName);
-            cue.Play();
+            m_cue = AudioManager.GetSoundBank().GetCue(m_sampleName);
+            m_cue.Play();
         }
 
         public void StopEffect()
         {
-            Cue cue = AudioManager.GetSoundBank().GetCue(m_sampleName);
-            cue.Stop(AudioStopOptions.Immediate);
+            if (m_cue != null)
+                m_cue.Stop(AudioStopOptions.Immediate);
         }
     }
 }

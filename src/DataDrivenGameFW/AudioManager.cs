@@ -43,9 +43,12 @@ namespace DataDrivenGameFW
             }
         }
 
+        /// <summary>
+        /// Disposes what Init set, whether or not audio is still on.
+        /// </summary>
         public static void Dispose()
         {
-            if (CUserSettings.Audio)
+            if (s_audioEngine != null)
             {
                 // The banks are disposed before the engine they were created from.
                 s_soundBank.Dispose();

@@ -20,7 +20,8 @@ namespace DataDrivenGameFW
     public class C2DGame : CObject
     {
         /// <summary>
-        /// This is set in the constructor and cleared in Dispose and the finaliser.
+        /// This is set in the constructor and cleared in Dispose and the finaliser, but only by
+        /// the game it still holds; a newer game keeps it.
         /// </summary>
         private static C2DGame m_Instance;
         private ArrayList m_Objects;
@@ -202,8 +203,12 @@ namespace DataDrivenGameFW
 
         ~C2DGame()
         {
-            m_Instance = null;
-            gameSpriteBatch.Dispose();
+            // The instance and the sprite batch are shared: a newer game has its own in them.
+            if (m_Instance == this)
+            {
+                m_Instance = null;
+                gameSpriteBatch.Dispose();
+            }
         }
 
         public void Dispose()
@@ -223,17 +228,21 @@ namespace DataDrivenGameFW
                 m_Objects.RemoveAt(i);
             }
 
-            // just in case..
-            gameSpriteBatch.Dispose();
+            // just in case.. (unless a newer game has put its own batch in its place)
+            if (m_Instance == this)
+                gameSpriteBatch.Dispose();
 
             spriteCache.Dispose();
 
             if ( _system != null )
                 _system.Dispose();
 
-            // Clearing the static instance makes C2DGame.Instance return null after disposal.
-            m_Instance = null;
+            // Clearing the static instance makes C2DGame.Instance return null after disposal,
+            // unless a newer game has become the instance.
+            if (m_Instance == this)
+                m_Instance = null;
             isDisposed = true;
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -279,9 +288,7 @@ namespace DataDrivenGameFW
             _scroller2.ApplyModifier(new MercuryParticleEngine.Modifiers.SineForceModifier(5, 50, Vector2.UnitY));
             _scroller2.ApplyModifier(new MercuryParticleEngine.Modifiers.RandomScaleModifier(0.05f, 0.3f));
             _scroller2.ApplyController(new MercuryParticleEngine.Controllers.TimedTriggerController(20)); // 20ms per particle ~ 50 particles per second
-            // This opacity modifier is applied to _scroller, not _scroller2, so _scroller ends up
-            // with two opacity modifiers.
-            _scroller.ApplyModifier(new MercuryParticleEngine.Modifiers.OpacityModifier(0.3f, 1.0f));
+            _scroller2.ApplyModifier(new MercuryParticleEngine.Modifiers.OpacityModifier(0.3f, 1.0f));
 
             // The particle system is updated and drawn as an ordinary component through m_Objects.
             AddObject(_system);
@@ -536,7 +543,10 @@ namespace DataDrivenGameFW
             score = 0;
  
             // A new render target is created on every load, sized from the Screen Dimensions
-            // attribute. For example, "800,600" gives an 800 by 600 target.
+            // attribute. For example, "800,600" gives an 800 by 600 target. The previous load's
+            // target is released first.
+            if (m_RenderTarget != null)
+                m_RenderTarget.Dispose();
             m_RenderTarget = new RenderTarget2D(CFramework.GraphicsDevice, (int)ScreenDimensions.X, (int)ScreenDimensions.Y, 1, SurfaceFormat.Color);
         }
 
@@ -549,12 +559,12 @@ namespace DataDrivenGameFW
             string descriptor = scrollText.GetAttribute("FontDescriptor");
             Vector2 direction = Command.ParseVector2(scrollText.GetAttribute("Direction"));
 
-            // The scale defaults to 2 when the Scale attribute is absent. float.Parse uses the
-            // current culture's decimal separator.
+            // The scale defaults to 2 when the Scale attribute is absent. Its decimal separator is
+            // a dot whatever the culture, as in the level's vectors.
             float scale = 2.0f;
             if (scrollText.HasAttribute("Scale"))
             {
-                scale = float.Parse(scrollText.GetAttribute("Scale"));
+                scale = float.Parse(scrollText.GetAttribute("Scale"), System.Globalization.CultureInfo.InvariantCulture);
             }
             Vector2 pos = Command.ParseVector2(scrollText.GetAttribute("Position"));
     
@@ -601,8 +611,8 @@ namespace DataDrivenGameFW
                     initialWorldPos = Command.ParseVector2(xmlElement.GetAttribute("WorldPosition"));
                 }
 
-                // The query is document-wide and is the same for every ObjectInstance element.
-                XmlNodeList commands = doc.SelectNodes("DataDrivenGameFW/ObjectInstance/Object");
+                // Only this element's own Object children name the objects it refers to.
+                XmlNodeList commands = xmlElement.SelectNodes("Object");
 
                 // How many instances of the object should be created
                 int count = 1;
@@ -622,9 +632,8 @@ namespace DataDrivenGameFW
                 // creates none, and a non-numeric Count throws FormatException.
                 for (int i = 0; i < count; i++)
                 {
-                    // Every instance gets all ObjectInstance/Object nodes of the whole document,
-                    // not only the children of this element. A TypeName with no matching Object
-                    // definition throws KeyNotFoundException from the dictionary.
+                    // A TypeName with no matching Object definition throws KeyNotFoundException
+                    // from the dictionary.
                     ObjectInstance objectInstance = new ObjectInstance(objectDefinitions[typeName], commands);
                     objectInstances.Add(objectInstance);
                     objectInstance.SetParameter("Position", pos);

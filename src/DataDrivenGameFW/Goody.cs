@@ -49,7 +49,7 @@ namespace DataDrivenGameFW
       }
 
       /// <summary>
-      /// Returns the negated column and row of the last match in a row-major scan. It returns (0,0)
+      /// Returns the negated column and row of the first match in a row-major scan. It returns (0,0)
       /// both when there is no match and when the match is at (0,0).
       /// </summary>
       public Vector2 GetFirstTilePosition(int tileNb)
@@ -65,6 +65,7 @@ namespace DataDrivenGameFW
                   {
                       posTemp.X = col;
                       posTemp.Y = row;
+                      return -posTemp;
                   }
               }
           }

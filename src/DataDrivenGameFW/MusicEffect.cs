@@ -10,6 +10,7 @@ namespace DataDrivenGameFW
     {
         private string m_name = null;
         private string m_songName = null;
+        private Cue m_cue = null;
 
         public MusicEffect(XmlElement element)
         {
@@ -30,14 +31,15 @@ namespace DataDrivenGameFW
 
         public void PlaySong()
         {
-            AudioManager.GetSoundBank().PlayCue( m_songName );
+            m_cue = AudioManager.GetSoundBank().GetCue( m_songName );
+            m_cue.Play();
         }
 
         public void StopSong()
         {
-
-            // GetCue returns a fresh cue, so stopping it does not stop the cue started by PlayCue.
-            AudioManager.GetSoundBank().GetCue( m_songName ).Stop(AudioStopOptions.AsAuthored);
+            // Stops the cue that PlaySong started; before any PlaySong there is none to stop.
+            if (m_cue != null)
+                m_cue.Stop(AudioStopOptions.AsAuthored);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace DataDrivenGameFW
             name = element.GetAttribute("TypeName");
             ParseObject(element);
             // The sprite batch is taken from the shared game batch when the definition is
-            // constructed, not when content is loaded.
+            // constructed, and again each time content is loaded.
             spriteBatch = C2DGame.gameSpriteBatch;
         }
 
@@ -203,6 +203,7 @@ namespace DataDrivenGameFW
             // The device is looked up only when content loads, so graphicsDevice stays null until
             // then.
             graphicsDevice = ((IGraphicsDeviceService)Game.Services.GetService(typeof(IGraphicsDeviceService))).GraphicsDevice;
+            spriteBatch = C2DGame.gameSpriteBatch;
             foreach (Visual vis in Visuals.Values)
             {
                 vis.SpriteReference = C2DGame.Instance.spriteCache.GetSpriteReference(vis.TextureName);

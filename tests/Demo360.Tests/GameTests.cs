@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using DataDrivenGameFW;
@@ -104,5 +105,59 @@ public class GameTests
         Assert.Single(log.Split("HELLO").Skip(1));
         Assert.Equal(10, play.score);
         Assert.Contains("Failed to execute function \"Fire\" on owner \"Player : P1\"", log);
+    }
+
+    [Fact]
+    public void OwnGame_EachInstanceTakesTheObjectsNamedInItsOwnElement()
+    {
+        DemoHost.Start();
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file,
+            "<DataDrivenGameFW><Screen Dimensions=\"800,600\"/>" +
+            "<ScrollText Value=\"HI \" FontDescriptor=\"Content/Data/fontsAmiga.xml\" Direction=\"-1,0\" Position=\"0,0\"/>" +
+            "<Object TypeName=\"Helper\"/>" +
+            "<Object TypeName=\"Player\"><Parameters><Object Name=\"Buddy\"/></Parameters></Object>" +
+            "<ObjectInstance TypeName=\"Helper\" Name=\"H1\"/><ObjectInstance TypeName=\"Helper\" Name=\"H2\"/>" +
+            "<ObjectInstance TypeName=\"Player\" Name=\"P1\"><Object Name=\"H1\"/></ObjectInstance>" +
+            "<ObjectInstance TypeName=\"Player\" Name=\"P2\"><Object Name=\"H2\"/></ObjectInstance>" +
+            "</DataDrivenGameFW>");
+        C2DGame play;
+        try
+        {
+            play = StartGame(file);
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+
+        ObjectInstance[] o = play.objectInstances.ToArray();
+        Assert.Same(o[0], o[2].GetParameter("Buddy"));
+        Assert.Same(o[1], o[3].GetParameter("Buddy"));
+    }
+
+    /// <summary>
+    /// Makes a game and lets go of it, so that only the collector can reach it.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static void MakeAndDropAGame()
+    {
+        CFramework.Instance.Components.Remove(new C2DGame());
+    }
+
+    [Fact]
+    public void AnEarlierGameCollectedOrDisposedLeavesTheNewerGameAsTheInstance()
+    {
+        CFramework game = DemoHost.Start();
+        C2DGame disposed = new C2DGame();
+        MakeAndDropAGame();
+        C2DGame play = StartGame("Content/XML/Level01.xml");
+
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        Assert.Same(play, C2DGame.Instance);
+        disposed.Dispose();
+        Assert.Same(play, C2DGame.Instance);
+        Run(game, 2, null);
     }
 }
