@@ -38,5 +38,12 @@ namespace MercuryParticleEngine
         internal virtual void Update(GameTime time, Emitter emitter)
         {
         }
+
+        /// <summary>
+        /// Called when a subscribed emitter stops for good, as its ParticleSystem is disposed.
+        /// </summary>
+        internal virtual void Stop()
+        {
+        }
     }
 }

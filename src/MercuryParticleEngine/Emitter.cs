@@ -138,7 +138,7 @@ namespace MercuryParticleEngine.Emitters
         {
             lock (_queue)
             {
-                // Timers keep firing after the system is disposed; those triggers are dropped.
+                // A timer tick can still come in as the system is disposed; it is dropped.
                 if (!_stopped)
                 {
                     _queue.Enqueue(snap);
@@ -155,13 +155,18 @@ namespace MercuryParticleEngine.Emitters
         }
 
         /// <summary>
-        /// Stops the emitter for good; called when its ParticleSystem is disposed.
+        /// Stops the emitter and its controllers for good; called when its ParticleSystem is
+        /// disposed.
         /// </summary>
         internal void Stop()
         {
             lock (_queue)
             {
                 _stopped = true;
+            }
+            foreach (Controller controller in _controllers)
+            {
+                controller.Stop();
             }
         }
 

@@ -64,8 +64,8 @@ namespace MercuryParticleEngine
         }
 
         /// <summary>
-        /// Stops every emitter, so triggers from timers that still run do nothing, and frees the
-        /// sprite batch and texture.
+        /// Stops every emitter and the timers that trigger them, so late triggers do nothing, and
+        /// frees the sprite batch and texture.
         /// </summary>
         protected override void Dispose(bool disposing)
         {

@@ -150,6 +150,30 @@ public class ParticleTests
         Assert.InRange(burst.Average(p => p.Position.Y), last.Y - 30f, last.Y + 30f);
     }
 
+    [Fact]
+    public void LineEmitterLaysItsLineAtANegativeAngleAndPastAFullTurn()
+    {
+        ParticleSystem system = new ParticleSystem();
+        LineEmitter down = new LineEmitter(system, 50, 200f, -MathHelper.PiOver2);
+        LineEmitter turned = new LineEmitter(system, 50, 200f, 0f);
+        turned.Rotate(MathHelper.TwoPi + MathHelper.PiOver2);
+        foreach (LineEmitter line in new[] { down, turned })
+        {
+            line.Position = new Vector2(400f, 300f);
+            line.DischargeQuantity = 50;
+            line.Trigger();
+        }
+        system.Update(Step(1));
+
+        // Both lines stand upright through the emitter: X stays, Y spreads along the 200 px.
+        foreach (LineEmitter line in new[] { down, turned })
+        {
+            List<Particle> particles = Active(line);
+            Assert.All(particles, p => Assert.Equal(400f, p.Position.X, 1));
+            Assert.InRange(particles.Max(p => p.Position.Y) - particles.Min(p => p.Position.Y), 100f, 200f);
+        }
+    }
+
     /// <summary>
     /// Records where each particle is born.
     /// </summary>

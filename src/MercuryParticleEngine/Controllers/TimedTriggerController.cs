@@ -21,8 +21,14 @@ namespace MercuryParticleEngine.Controllers
             AutoResetEvent autoEvent = new AutoResetEvent(false);
             TimerCallback timerDelegate = new TimerCallback(Tick);//using the Tick method as my callback
             // First tick fires immediately, then every frequency milliseconds; the field keeps the
-            // timer referenced so it keeps firing.
+            // timer referenced so it keeps firing until Stop.
             _timer = new Timer(timerDelegate, autoEvent, 0, frequency);
+        }
+
+        // the subscribers' system is disposed: the timer is released
+        internal override void Stop()
+        {
+            _timer.Dispose();
         }
 
 

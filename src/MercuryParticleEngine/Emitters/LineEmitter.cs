@@ -101,9 +101,9 @@ namespace MercuryParticleEngine.Emitters
             public float Angle
             {
                 get { return _angle; }
-                // The value is clamped, not wrapped. For example, -0.5 is stored as 0, and 7 is
-                // stored as 2π (about 6.28).
-                set { _angle = MathHelper.Clamp(value, 0f, MathHelper.TwoPi); }
+                // The value is wrapped into [0, 2π). For example, -0.5 is stored as about 5.78, and 7
+                // as about 0.72.
+                set { _angle = (value % MathHelper.TwoPi + MathHelper.TwoPi) % MathHelper.TwoPi; }
             }
         }
     }
