@@ -40,7 +40,7 @@ namespace XNAExtras
 
         private ScrollerInfo m_Scroller;
         /// <summary>
-        /// Number of used entries of m_Scroller.nDisplayedChars, oldest (first to leave) first.
+        /// Number of used entries of m_Scroller.DisplayedChars, oldest (first to leave) first.
         /// </summary>
         private int m_nNbDisplayedChars;
         /// <summary>
@@ -137,9 +137,9 @@ namespace XNAExtras
             m_Scroller.nToX = toX;
             m_Scroller.nFromY = fromY;
             m_Scroller.nToY = toY;
-            m_Scroller.nText = text;
-            m_Scroller.nScale = scale;
-            m_Scroller.nDirection = direction;
+            m_Scroller.strText = text;
+            m_Scroller.fScale = scale;
+            m_Scroller.vecDirection = direction;
             m_Scroller.nCurrentPos = 0;
 
             // Enough room for the narrowest glyphs across the area, plus one partly out at each edge.
@@ -149,7 +149,7 @@ namespace XNAExtras
                 nMinAdvance = Math.Min(nMinAdvance, ScaledAdvance(glyph));
             }
             m_Scroller.nNbCharsPerScreen = (toX - fromX) / nMinAdvance + 2;
-            m_Scroller.nDisplayedChars = new BitmapScrollChar[m_Scroller.nNbCharsPerScreen];
+            m_Scroller.DisplayedChars = new BitmapScrollChar[m_Scroller.nNbCharsPerScreen];
             m_nNbDisplayedChars = 0;
             m_fScrollRemainder = 0;
         }
@@ -162,10 +162,10 @@ namespace XNAExtras
         /// </summary>
         public void DrawScroller(GameTime gameTime)
         {
-            bool bLeft = m_Scroller.nDirection.X <= 0;
-            BitmapScrollChar[] chars = m_Scroller.nDisplayedChars;
+            bool bLeft = m_Scroller.vecDirection.X <= 0;
+            BitmapScrollChar[] chars = m_Scroller.DisplayedChars;
 
-            m_fScrollRemainder += m_Scroller.nDirection.X * SCROLL_SPEED * (float)gameTime.ElapsedGameTime.TotalSeconds;
+            m_fScrollRemainder += m_Scroller.vecDirection.X * SCROLL_SPEED * (float)gameTime.ElapsedGameTime.TotalSeconds;
             int nMove = (int)m_fScrollRemainder;
             m_fScrollRemainder -= nMove;
             for (int i = 0; i < m_nNbDisplayedChars; i++)
@@ -173,7 +173,7 @@ namespace XNAExtras
                 chars[i].X += nMove;
             }
 
-            while (m_nNbDisplayedChars > 0 && (bLeft ? chars[0].X + ScaledAdvance(chars[0].nGlyph) <= m_Scroller.nFromX
+            while (m_nNbDisplayedChars > 0 && (bLeft ? chars[0].X + ScaledAdvance(chars[0].Glyph) <= m_Scroller.nFromX
                                                      : chars[0].X >= m_Scroller.nToX))
             {
                 m_nNbDisplayedChars--;
@@ -183,26 +183,26 @@ namespace XNAExtras
             while (m_nNbDisplayedChars < m_Scroller.nNbCharsPerScreen)
             {
                 BitmapScrollChar last = chars[Math.Max(m_nNbDisplayedChars - 1, 0)];
-                if (m_nNbDisplayedChars > 0 && (bLeft ? last.X + ScaledAdvance(last.nGlyph) > m_Scroller.nToX
+                if (m_nNbDisplayedChars > 0 && (bLeft ? last.X + ScaledAdvance(last.Glyph) > m_Scroller.nToX
                                                       : last.X < m_Scroller.nFromX))
                 {
                     break;
                 }
 
-                char c = m_Scroller.nText[m_Scroller.nCurrentPos];
-                m_Scroller.nCurrentPos = (m_Scroller.nCurrentPos + 1) % m_Scroller.nText.Length;
+                char c = m_Scroller.strText[m_Scroller.nCurrentPos];
+                m_Scroller.nCurrentPos = (m_Scroller.nCurrentPos + 1) % m_Scroller.strText.Length;
                 BitmapScrollChar next;
-                if (!m_Glyphs.TryGetValue(c, out next.nGlyph))
+                if (!m_Glyphs.TryGetValue(c, out next.Glyph))
                 {
                     continue;
                 }
                 if (bLeft)
                 {
-                    next.X = m_nNbDisplayedChars > 0 ? last.X + ScaledAdvance(last.nGlyph) : m_Scroller.nToX;
+                    next.X = m_nNbDisplayedChars > 0 ? last.X + ScaledAdvance(last.Glyph) : m_Scroller.nToX;
                 }
                 else
                 {
-                    next.X = (m_nNbDisplayedChars > 0 ? last.X : m_Scroller.nFromX) - ScaledAdvance(next.nGlyph);
+                    next.X = (m_nNbDisplayedChars > 0 ? last.X : m_Scroller.nFromX) - ScaledAdvance(next.Glyph);
                 }
                 next.Y = m_Scroller.nFromY;
                 chars[m_nNbDisplayedChars++] = next;
@@ -211,15 +211,15 @@ namespace XNAExtras
             m_SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
             for (int i = 0; i < m_nNbDisplayedChars; i++)
             {
-                GlyphInfo glyph = chars[i].nGlyph;
-                DrawGlyph(glyph, new Vector2(chars[i].X + glyph.nLeftSideBearing * m_Scroller.nScale, chars[i].Y), Color.White, m_Scroller.nScale);
+                GlyphInfo glyph = chars[i].Glyph;
+                DrawGlyph(glyph, new Vector2(chars[i].X + glyph.nLeftSideBearing * m_Scroller.fScale, chars[i].Y), Color.White, m_Scroller.fScale);
             }
             m_SpriteBatch.End();
         }
 
         private int ScaledAdvance(GlyphInfo glyph)
         {
-            return (int)(glyph.nAdvanceWidth * m_Scroller.nScale);
+            return (int)(glyph.nAdvanceWidth * m_Scroller.fScale);
         }
 
         private void DrawGlyph(GlyphInfo glyph, Vector2 pos, Color colour, float scale)

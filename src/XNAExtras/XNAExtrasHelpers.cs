@@ -38,7 +38,7 @@ namespace XNAExtras
         /// <summary>
         /// A copy of the glyph info, as GlyphInfo is a struct.
         /// </summary>
-        public GlyphInfo nGlyph;  // Pointer to the glyph in the bitmap that belongs to the char
+        public GlyphInfo Glyph;  // The glyph in the bitmap that belongs to the char
     };
 
     // Holds the variable information for a scroller, containing the text itself, the current position,
@@ -50,11 +50,11 @@ namespace XNAExtras
         /// </summary>
         public int nFromX, nToX;
         public int nFromY, nToY;
-        public Vector2 nDirection;
-        public String nText;
-        public BitmapScrollChar[] nDisplayedChars;
+        public Vector2 vecDirection;
+        public String strText;
+        public BitmapScrollChar[] DisplayedChars;
         public int nCurrentPos;
-        public float nScale;
+        public float fScale;
         /// <summary>
         /// How many characters fit on screen at once, sizing the displayed character array.
         /// </summary>
