@@ -93,14 +93,14 @@ namespace Demo360
 
             m_fWobble = 0.0f;
             m_fWobbleScale = new float[BALLS];
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < BALLS; i++)
             {
                 m_fWobbleScale[i] = 0.0f;
             }
 
             m_vecBallVelocity = new Vector3[BALLS];
             m_vecBallPosition = new Vector3[BALLS];
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < BALLS; i++)
             {
                 m_vecBallPosition[i] = new Vector3(
                     (float)CFramework.Random.NextDouble() * 0.25f, 
@@ -177,7 +177,7 @@ namespace Demo360
         {
             CCamera.SetCurrentCamera(m_Camera);
 
-            CFramework.GraphicsDevice.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, Color.Black, 1.0f, (int)0);
+            CFramework.GraphicsDevice.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, Color.Black, 1.0f, 0);
 
             // setup background texture
             CFramework.GraphicsDevice.RenderState.AlphaBlendEnable = true;

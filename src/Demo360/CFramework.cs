@@ -220,7 +220,7 @@ namespace Demo360
         /// checking for collisions, gathering input, and playing audio.
         /// </summary>
         /// <param name="gameTime">Provides a snapshot of timing values.</param>
-        private bool m_bLastSpace = false;
+        private bool m_bTimeKeyDown = false;
         private float m_fLastTotalTime = 0;
         protected override void Update(GameTime gameTime)
         {
@@ -249,12 +249,12 @@ namespace Demo360
 
             // Edge detection: T logs the seconds since the previous press once per press, not
             // every held frame.
-            if (!m_bLastSpace)
+            if (!m_bTimeKeyDown)
             {
                 KeyboardState K = Keyboard.GetState();
                 if (K.IsKeyDown(Keys.T))
                 {
-                    m_bLastSpace = true;
+                    m_bTimeKeyDown = true;
                     Console.WriteLine(CSceneManager.RunningTime - m_fLastTotalTime);
                     m_fLastTotalTime = CSceneManager.RunningTime;
                 }
@@ -263,7 +263,7 @@ namespace Demo360
             {
                 KeyboardState K = Keyboard.GetState();
                 if (K.IsKeyUp(Keys.T))
-                    m_bLastSpace = false;
+                    m_bTimeKeyDown = false;
             }
 
             m_fElapsed += (float)gameTime.ElapsedGameTime.TotalSeconds;

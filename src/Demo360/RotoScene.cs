@@ -189,7 +189,7 @@ namespace Demo360
             {
                 for (int x = 1; x < xGrid-1; x++)
                 {
-                    m_VertsPosTex[x + y * xGrid].Position.Z = (float)Math.Sin((double)(x * 0.1f + y * 0.2f + wobb)) * 4.2f;
+                    m_VertsPosTex[x + y * xGrid].Position.Z = (float)Math.Sin(x * 0.1f + y * 0.2f + wobb) * 4.2f;
                     Vector3 v1 = new Vector3((m_VertsPosTex[x - 1 + y * xGrid].Position.Z - m_VertsPosTex[x + 1 + y * xGrid].Position.Z) / 2.0f, 0.0f, 1.0f);
                     Vector3 v2 = new Vector3(0.0f, (m_VertsPosTex[x + (y-1) * xGrid].Position.Z - m_VertsPosTex[x + (y+1) * xGrid].Position.Z) / 2.0f, 1.0f);
                     m_VertsPosTex[x + y * xGrid].Normal = v1 + v2;
