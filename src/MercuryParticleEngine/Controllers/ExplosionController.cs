@@ -9,15 +9,15 @@ namespace MercuryParticleEngine.Controllers
     /// </summary>
     public sealed class ExplosionController : Controller
     {
-        private Emitter _emitter;										// The explosion emitter.
+        private Emitter _watched;										// The watched emitter.
 
         // Initializes a new instance of the ExplosionController class.
-        // <param name="emitter">The explosion emitter.</param>
-        public ExplosionController(Emitter emitter)
+        // <param name="watched">The watched emitter.</param>
+        public ExplosionController(Emitter watched)
         {
-            _emitter = emitter;
+            _watched = watched;
             // Follow-up bursts are fired from Disposing, not from any per-frame check.
-            emitter.Disposing += Disposed;
+            watched.Disposing += Disposed;
         }
 
         // Event handler for the disposed event.
@@ -26,7 +26,7 @@ namespace MercuryParticleEngine.Controllers
         private void Disposed(object sender, EventArgs e)
         {
             // trigger each subscribed emitter at the first active particle's position
-            Subscriptions.ForEach(emitter => emitter.Trigger(_emitter.FirstActiveParticle.Value.Position));
+            Subscriptions.ForEach(emitter => emitter.Trigger(_watched.FirstActiveParticle.Value.Position));
         }
     }
 }
