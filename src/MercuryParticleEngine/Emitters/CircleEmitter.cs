@@ -122,29 +122,29 @@ namespace MercuryParticleEngine.Emitters
         {
             // The cast holds only for snapshots made by GenerateSnapshot below; any other
             // Emitter.Snapshot type throws InvalidCastException.
-            CircleEmitter.CircleSnapshot s = (CircleEmitter.CircleSnapshot)snap;
+            CircleEmitter.CircleSnapshot circleSnap = (CircleEmitter.CircleSnapshot)snap;
 
             // Get a random angle (in radians).
-            float rnd = (float)Emitter.Rnd.NextDouble() * MathHelper.TwoPi;
+            float angle = (float)Emitter.Rnd.NextDouble() * MathHelper.TwoPi;
 
             // Treat the angle as a direction vector.
-            orientation.X = (float)Math.Sin(rnd);
+            orientation.X = (float)Math.Sin(angle);
             // Sine for X and cosine for Y: angle 0 points along +Y and π/2 along +X. The vector is
             // unit length up to float rounding.
-            orientation.Y = (float)Math.Cos(rnd);
+            orientation.Y = (float)Math.Cos(angle);
 
             // Multiply the angle by a radius distance.
-            float distance = s.Radius;
+            float distance = circleSnap.Radius;
             // Scaling the radius uniformly bunches particles toward the centre: half of them land
             // within half the radius, which is only a quarter of the area.
-            if (!s.Ring)
+            if (!circleSnap.Ring)
             {
                 distance *= (float)Emitter.Rnd.NextDouble();
             }
             // Position uses the same angle as orientation, so each particle's orientation points
             // away from the centre.
-            position.X = (float)Math.Sin(rnd) * distance;
-            position.Y = (float)Math.Cos(rnd) * distance;
+            position.X = (float)Math.Sin(angle) * distance;
+            position.Y = (float)Math.Cos(angle) * distance;
         }
 
         #endregion
@@ -177,10 +177,10 @@ namespace MercuryParticleEngine.Emitters
             base.TakeSnapshot(ref snap);
 
             // Now we store ours too.
-            CircleEmitter.CircleSnapshot s = (CircleEmitter.CircleSnapshot)snap;
+            CircleEmitter.CircleSnapshot circleSnap = (CircleEmitter.CircleSnapshot)snap;
             // Later changes to Radius or Ring leave this snapshot as it is.
-            s.Radius = _radius;
-            s.Ring = _ring;
+            circleSnap.Radius = _radius;
+            circleSnap.Ring = _ring;
         }
 
         #endregion
