@@ -17,7 +17,7 @@ namespace MercuryParticleEngine.Emitters
         private Vector2 _normal;											// The initial particle orientation.
 
         // Gets or sets the length of the line emitter.
-        public float Length { get { return _length; } set { _length = (float)Math.Max(value, 1f); } }
+        public float Length { get { return _length; } set { _length = Math.Max(value, 1f); } }
 
         // Gets or sets the angle of the line (in radians).
         public float Angle { get { return _angle; } set { _angle = value; } }
@@ -95,7 +95,7 @@ namespace MercuryParticleEngine.Emitters
             public Vector2 Normal;										// The initial emission orientation.
 
             // Gets or sets the length of the emitter at the point in time of the snapshot.
-            public float Length { get { return _length; } set { _length = (float)Math.Max(value, 1f); } }
+            public float Length { get { return _length; } set { _length = Math.Max(value, 1f); } }
 
             // Gets or sets the angle of the emitter at the point in time of the snapshot.
             public float Angle

@@ -25,7 +25,7 @@ namespace MercuryParticleEngine.Modifiers
         {
             get { return _min; }
             // Setters clamp to 0 or above; the constructor stores its arguments unclamped.
-            set { _min = (float)Math.Max(value, 0); }
+            set { _min = Math.Max(value, 0); }
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace MercuryParticleEngine.Modifiers
         public float Max
         {
             get { return _max; }
-            set { _max = (float)Math.Max(value, 0); }
+            set { _max = Math.Max(value, 0); }
         }
 
         /// <summary>
