@@ -219,11 +219,11 @@ namespace DataDrivenGameFW
 
         /// <summary>
         /// Collision against every tile map in Reference. Collide updates the blocked flags and
-        /// block numbers on a, not on this. For BottomBlock, TopBlock and RightBlock, a result
+        /// block numbers on source, not on this. For BottomBlock, TopBlock and RightBlock, a result
         /// &gt;= 0 counts as blocked and &gt; 0 also fires the collision handler. For LeftBlock, -2
         /// means the start of the world and only &gt; 0 counts as blocked.
         /// </summary>
-        public void Collide(ObjectInstance a, ObjectDefinition.FunctionType type, String key, GameTime gameTime)
+        public void Collide(ObjectInstance source, ObjectDefinition.FunctionType type, String key, GameTime gameTime)
         {
             foreach (KeyValuePair<string, NamedDrawableGameComponent> item in Reference)
             {
@@ -232,23 +232,23 @@ namespace DataDrivenGameFW
                 if (typeComponent.FullName == "DataDrivenGameFW.TileMapEngine")
                 {
                     TileMapEngine tileMap = (TileMapEngine)component;
-                    if(a.TypeName == "Player")
+                    if(source.TypeName == "Player")
                     {
                         int objectBlockNum = -1;
-                        Vector2 pos = tileMap.CheckObjectCollision(a.Position, ref objectBlockNum);
+                        Vector2 hitTile = tileMap.CheckObjectCollision(source.Position, ref objectBlockNum);
                         // IsOverAnObject stays true while the handler runs and is reset
                         // afterwards. This stops a goody picked up in the handler from being
                         // processed again in the same pass.
-                        if (objectBlockNum > 0 && a.IsOverAnObject == false)
+                        if (objectBlockNum > 0 && source.IsOverAnObject == false)
                         {
                             Vector2 offset = new Vector2();
-                            foreach (KeyValuePair<String, Goody> goodys in C2DGame.Instance.GoodiesDefinition)
+                            foreach (KeyValuePair<String, Goody> entry in C2DGame.Instance.GoodiesDefinition)
                             {
-                                Goody goody = goodys.Value;
+                                Goody goody = entry.Value;
                                 if(goody.IsGoody(objectBlockNum))
                                 {
-                                    a.CurrentGoody = goody;
-                                    a.IsOverAnObject = true;
+                                    source.CurrentGoody = goody;
+                                    source.IsOverAnObject = true;
                                     Vector2 goodyBegin = goody.GetFirstTilePosition(objectBlockNum);
                                     // Clears every tile of the goody's rectangle, from its first
                                     // tile across GetLength columns and GetHeight rows. For
@@ -259,105 +259,105 @@ namespace DataDrivenGameFW
                                         {
                                             offset.X = x;
                                             offset.Y = y;
-                                            tileMap.RemoveObject(a.Position, pos, goodyBegin + offset);
+                                            tileMap.RemoveObject(source.Position, hitTile, goodyBegin + offset);
                                         }
                                     }
                                     // Clearing the vertical blocks before the handler stops a
                                     // goody tile from counting as ground or ceiling. The bounded
                                     // checks below may set them again.
-                                    a.IsBlockedOnBottom = false;
-                                    a.IsBlockedOnTop = false;
-                                    a.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
-                                    a.IsOverAnObject = false;
-                                    a.CurrentGoody = null;
+                                    source.IsBlockedOnBottom = false;
+                                    source.IsBlockedOnTop = false;
+                                    source.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
+                                    source.IsOverAnObject = false;
+                                    source.CurrentGoody = null;
                                 }
                             }
                         }
                     }
                     // Vertical checks run only while the world Y is inside the map's pixel height.
                     // For example, 20 rows of 32 pixels give the range 0 to 639.
-                    if (a.WorldPosition.Y >= 0 && a.WorldPosition.Y < tileMap.Height * tileMap.TileHeight)
+                    if (source.WorldPosition.Y >= 0 && source.WorldPosition.Y < tileMap.Height * tileMap.TileHeight)
                     {
-                        a.BottomBlock = tileMap.CheckBottomCollision(a.Position);
-                        if (a.BottomBlock >= 0)
+                        source.BottomBlock = tileMap.CheckBottomCollision(source.Position);
+                        if (source.BottomBlock >= 0)
                         {
-                            a.IsBlockedOnBottom = true;
-                            if (a.BottomBlock > 0)
+                            source.IsBlockedOnBottom = true;
+                            if (source.BottomBlock > 0)
                             {
-                                a.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
+                                source.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
                             }
                         }
                         else
                         {
-                            a.IsBlockedOnBottom = false;
+                            source.IsBlockedOnBottom = false;
                         }
 
-                        a.TopBlock = tileMap.CheckTopCollision(a.Position);
-                        if(a.TopBlock >= 0)
+                        source.TopBlock = tileMap.CheckTopCollision(source.Position);
+                        if(source.TopBlock >= 0)
                         {
-                            a.IsBlockedOnTop = true;
-                            if (a.TopBlock > 0)
+                            source.IsBlockedOnTop = true;
+                            if (source.TopBlock > 0)
                             {
-                                a.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
+                                source.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
                             }
                         }
                         else
                         {
-                            a.IsBlockedOnTop = false;
+                            source.IsBlockedOnTop = false;
                         }
                     }
 
-                    if (a.WorldPosition.X >= 0 && a.WorldPosition.X < tileMap.Width * tileMap.TileWidth)
+                    if (source.WorldPosition.X >= 0 && source.WorldPosition.X < tileMap.Width * tileMap.TileWidth)
                     {
-                        a.LeftBlock = tileMap.CheckLeftCollision(a.Position);
-                        if(a.LeftBlock == -2)
+                        source.LeftBlock = tileMap.CheckLeftCollision(source.Position);
+                        if(source.LeftBlock == -2)
                         {
-                            a.IsBlockedByStartOfWorld = true;
-                            a.IsBlockedOnLeft = true;
-                            a.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
+                            source.IsBlockedByStartOfWorld = true;
+                            source.IsBlockedOnLeft = true;
+                            source.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
                         }
-                        else if (a.LeftBlock > 0)
+                        else if (source.LeftBlock > 0)
                         {
-                            a.IsBlockedOnLeft = true;
-                            if (a.LeftBlock > 0)
+                            source.IsBlockedOnLeft = true;
+                            if (source.LeftBlock > 0)
                             {
-                                a.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
+                                source.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
                             }
                         }
                         else
                         {
-                            a.IsBlockedOnLeft = false;
+                            source.IsBlockedOnLeft = false;
                         }
 
-                        a.RightBlock = tileMap.CheckRightCollision(a.Position);
+                        source.RightBlock = tileMap.CheckRightCollision(source.Position);
                         // A -2 here marks the end of the world. It sets a sticky flag that nothing
                         // in this method clears.
-                        if (a.RightBlock == -2)
+                        if (source.RightBlock == -2)
                         {
-                            a.IsBlockedByEndOfWorld = true;
-                            a.IsBlockedOnRight = true;
-                            a.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
+                            source.IsBlockedByEndOfWorld = true;
+                            source.IsBlockedOnRight = true;
+                            source.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
                         }
-                        else if (a.RightBlock >= 0)
+                        else if (source.RightBlock >= 0)
                         {
-                            a.IsBlockedOnRight = true;
-                            if (a.RightBlock > 0)
+                            source.IsBlockedOnRight = true;
+                            if (source.RightBlock > 0)
                             {
-                                a.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
+                                source.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
                             }
                         }
                         else
                         {
-                            a.IsBlockedOnRight = false;
+                            source.IsBlockedOnRight = false;
                         }
                     }
 
                     // The handler runs before IsOutOfWorld is set, so the handler still sees the
                     // previous value. The flag is never cleared here.
-                    if (tileMap.IsOutOfMap(a.Position))
+                    if (tileMap.IsOutOfMap(source.Position))
                     {
-                        a.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
-                        a.IsOutOfWorld = true;
+                        source.InvokeFunction(ObjectDefinition.FunctionType.Collision, key, gameTime, this);
+                        source.IsOutOfWorld = true;
                     }
                 }
             }
