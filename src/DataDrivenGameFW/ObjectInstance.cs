@@ -427,11 +427,11 @@ namespace DataDrivenGameFW
 
         private void UpdateChildrenObjectInstances(GameTime gameTime)
         {
-            foreach (ParameterInstance ParameterInstance in parameters.Values)
+            foreach (ParameterInstance parameterInstance in parameters.Values)
             {
-                if (ParameterInstance.Value is List<ObjectInstance>)
+                if (parameterInstance.Value is List<ObjectInstance>)
                 {
-                    List<ObjectInstance> array = (List<ObjectInstance>)ParameterInstance.Value;
+                    List<ObjectInstance> array = (List<ObjectInstance>)parameterInstance.Value;
 
                     foreach (ObjectInstance objectInstance in array)
                     {
@@ -487,13 +487,13 @@ namespace DataDrivenGameFW
                 if (typeComponent.FullName == "DataDrivenGameFW.TileMapEngine")
                 {
                     TileMapEngine tileMap = (TileMapEngine)component;
-                    int l = tileMap.GetLeftPosition();
-                    int lsub = tileMap.GetLeftSubPosition();
-                    int t = tileMap.GetTopPosition();
-                    int tsub = tileMap.GetTopSubPosition();
+                    int left = tileMap.GetLeftPosition();
+                    int leftSub = tileMap.GetLeftSubPosition();
+                    int top = tileMap.GetTopPosition();
+                    int topSub = tileMap.GetTopSubPosition();
                     SetParameter("WorldOffset",
-                        new Vector2(l * tileMap.TileWidth + lsub,
-                                    t * tileMap.TileHeight + tsub));
+                        new Vector2(left * tileMap.TileWidth + leftSub,
+                                    top * tileMap.TileHeight + topSub));
 
                 }
             }
@@ -510,11 +510,11 @@ namespace DataDrivenGameFW
                 return;
             }
 
-            foreach (ParameterInstance ParameterInstance in parameters.Values)
+            foreach (ParameterInstance parameterInstance in parameters.Values)
             {
-                if (ParameterInstance.Value is List<ObjectInstance>)
+                if (parameterInstance.Value is List<ObjectInstance>)
                 {
-                    List<ObjectInstance> array = (List<ObjectInstance>)ParameterInstance.Value;
+                    List<ObjectInstance> array = (List<ObjectInstance>)parameterInstance.Value;
 
                     foreach (ObjectInstance objectInstance in array)
                     {
@@ -542,30 +542,30 @@ namespace DataDrivenGameFW
                     }
                     else
                     {
-                        Vector2 tilt = (Vector2)GetParameter("Step");
+                        Vector2 step = (Vector2)GetParameter("Step");
                         
                         Vector2 pos = (Vector2)GetParameter("PlayerPos");
-                        int xTilt = (int)tilt.X;
+                        int xStep = (int)step.X;
 
                         int check = 0;
 
                         // Only the integer part of Step.X scrolls the map, so a step between -1
                         // and 1 scrolls nothing. The map never scrolls vertically.
-                        if (xTilt > 0)
+                        if (xStep > 0)
                         {
                             check = tileMap.CheckRightCollision(pos);
-                            tileMap.ScrollByPixels((int)xTilt, (int)0.0f);
+                            tileMap.ScrollByPixels(xStep, 0);
                         }
-                        else if (xTilt < 0)
+                        else if (xStep < 0)
                         {
                             check = tileMap.CheckLeftCollision(pos);
                             // Leftward scrolling slows to one pixel per frame when the left
                             // collision check returns 0.
                             if (check == 0)
                             {
-                                xTilt = -1;
+                                xStep = -1;
                             }
-                            tileMap.ScrollByPixels((int)xTilt, (int)0.0f);
+                            tileMap.ScrollByPixels(xStep, 0);
                         }
 
                         // The step is cleared after being applied, so each frame scrolls only by
@@ -582,8 +582,8 @@ namespace DataDrivenGameFW
                     // A background uses the full Step vector and resets it as well. If the object
                     // references both a map and a background, whichever comes first in Reference
                     // consumes the step.
-                    Vector2 tilt = (Vector2)GetParameter("Step");
-                    background.Scroll(tilt);
+                    Vector2 step = (Vector2)GetParameter("Step");
+                    background.Scroll(step);
 
                     SetParameter("Step", Vector2.Zero);
                 }
