@@ -90,17 +90,17 @@ namespace DataDrivenGameFW
                                 }
 
                                 if (moveSpeed == null) moveSpeed = 1f;
-                                Vector2? turn = p_Command.ResolveArgumentVector(owner, "Direction", false);
+                                Vector2? direction = p_Command.ResolveArgumentVector(owner, "Direction", false);
 
                                 // The World argument only needs to be present; its value is not
                                 // read. It chooses world coordinates over screen position.
                                 if (p_Command.HasArgument("World"))
                                 {
-                                    owner.WorldPosition += turn.Value * elapsedTime * moveSpeed.Value;
+                                    owner.WorldPosition += direction.Value * elapsedTime * moveSpeed.Value;
                                 }
                                 else
                                 {
-                                    owner.Position += turn.Value * elapsedTime * moveSpeed.Value;
+                                    owner.Position += direction.Value * elapsedTime * moveSpeed.Value;
                                 }
 
                                 break;
@@ -124,17 +124,17 @@ namespace DataDrivenGameFW
                                 // UseVariableAcceleration names an owner parameter that holds the
                                 // acceleration. Otherwise Acceleration is read from the command,
                                 // and 0.5 is used when neither is given.
-                                float? useVariableAcceleration = null;
+                                float? acceleration = null;
                                 if (p_Command.HasArgument("UseVariableAcceleration"))
                                 {
                                     string paramName = p_Command.GetArgument("UseVariableAcceleration");
-                                    useVariableAcceleration = (float)owner.GetParameter(paramName);
+                                    acceleration = (float)owner.GetParameter(paramName);
                                 }
-                                else useVariableAcceleration = p_Command.ResolveArgumentFloat(owner, "Acceleration", true);
+                                else acceleration = p_Command.ResolveArgumentFloat(owner, "Acceleration", true);
 
-                                if (useVariableAcceleration == null) useVariableAcceleration = 0.5f;
+                                if (acceleration == null) acceleration = 0.5f;
 
-                                Vector2? turn = p_Command.ResolveArgumentVector(owner, "Direction", false);
+                                Vector2? direction = p_Command.ResolveArgumentVector(owner, "Direction", false);
                                 // Gravity must already exist on the owner as a float, or the cast
                                 // throws and the function is disabled.
                                 float gravity = (float)owner.GetParameter("Gravity");
@@ -145,7 +145,7 @@ namespace DataDrivenGameFW
                                 // defaults, 0 + 0.5 per frame reaches 7 after 14 frames.
                                 if (gravity < maxGravity && maxGravity != null)
                                 {
-                                    gravity = gravity + useVariableAcceleration.Value;
+                                    gravity = gravity + acceleration.Value;
                                 }
                                 else
                                 {
@@ -155,7 +155,7 @@ namespace DataDrivenGameFW
                                 // Only the sign of each Direction component is used, so its length
                                 // has no effect. Each moving axis shifts by Speed × gravity. For
                                 // example, Speed 2 and gravity 3 give a 6-unit step.
-                                Vector2 resultantMove = new Vector2(Math.Sign(turn.Value.X) * moveSpeed.Value * gravity, Math.Sign(turn.Value.Y) * moveSpeed.Value * gravity);
+                                Vector2 resultantMove = new Vector2(Math.Sign(direction.Value.X) * moveSpeed.Value * gravity, Math.Sign(direction.Value.Y) * moveSpeed.Value * gravity);
                                 if (p_Command.HasArgument("World"))
                                 {
                                     // The step is subtracted, so a positive Direction.Y moves the
@@ -185,7 +185,7 @@ namespace DataDrivenGameFW
                                 float? gravAccl = p_Command.ResolveArgumentFloat(owner, "Acceleration", true);
                                 if (gravAccl == null) gravAccl = 0.5f;
 
-                                Vector2? turn = p_Command.ResolveArgumentVector(owner, "Direction", false);
+                                Vector2? direction = p_Command.ResolveArgumentVector(owner, "Direction", false);
                                 float gravity = (float)owner.GetParameter("Gravity");
                                 // A negative gravity left over from a jump is raised to zero, so a
                                 // fall always begins from rest and never moves upward at first.
@@ -200,7 +200,7 @@ namespace DataDrivenGameFW
                                     gravity = maxGravity.Value;
                                 }
 
-                                Vector2 resultantMove = new Vector2(Math.Sign(turn.Value.X) * moveSpeed.Value * gravity, Math.Sign(turn.Value.Y) * moveSpeed.Value * gravity);
+                                Vector2 resultantMove = new Vector2(Math.Sign(direction.Value.X) * moveSpeed.Value * gravity, Math.Sign(direction.Value.Y) * moveSpeed.Value * gravity);
 
                                 if (p_Command.HasArgument("World"))
                                 {
@@ -218,8 +218,8 @@ namespace DataDrivenGameFW
                             {
                                 // Angle is a rate per second in the owner's rotation units, scaled
                                 // by the frame time.
-                                float? convertedToWorldAngle = p_Command.ResolveArgumentFloat(owner, "Angle", false);
-                                owner.Rotation += (float)convertedToWorldAngle * elapsedTime;
+                                float? angle = p_Command.ResolveArgumentFloat(owner, "Angle", false);
+                                owner.Rotation += (float)angle * elapsedTime;
                                 break;
                             }
                         case "ClampToScreen":
@@ -466,8 +466,7 @@ namespace DataDrivenGameFW
                                         // The vector Value is scaled by the time factor the same
                                         // way a float would be.
                                         float? modified = timeCorrectedBy;
-                                        Vector2? mm = otherArg * modified;
-                                        owner.SetParameter(p1Name, v1 + mm);
+                                        owner.SetParameter(p1Name, v1 + otherArg * modified);
                                         
                                     }
                                 }
@@ -516,11 +515,11 @@ namespace DataDrivenGameFW
                                     Vector2 v1 = (Vector2)p1;
 
                                     float? max = p_Command.ResolveArgumentFloat(owner, "Max", false);
-                                    float p2 = v1.Length();
+                                    float length = v1.Length();
 
-                                    if (p2 > max && max != null)
+                                    if (length > max && max != null)
                                     {
-                                        v1 = v1 * ((float)max / p2);
+                                        v1 = v1 * ((float)max / length);
                                         owner.SetParameter(p1Name, v1);
                                     }
                                 }
@@ -707,9 +706,9 @@ namespace DataDrivenGameFW
                                 // there until something resets the parameter.
                                 f1 += elapsedTimeMs;
 
-                                float? p2 = p_Command.ResolveArgumentFloat(owner, "Period", false);
+                                float? period = p_Command.ResolveArgumentFloat(owner, "Period", false);
 
-                                if (f1 <= p2 && p2 != null)
+                                if (f1 <= period && period != null)
                                 {
                                     p_Command.SubFunction.Execute(gameTime, owner, sender);
                                     owner.SetParameter(p1Name, f1);
@@ -727,8 +726,8 @@ namespace DataDrivenGameFW
                                 // of carried over.
                                 f1 += elapsedTime;
 
-                                float? p2 = p_Command.ResolveArgumentFloat(owner, "Period", false);
-                                if (f1 > p2 && p2 != null)
+                                float? period = p_Command.ResolveArgumentFloat(owner, "Period", false);
+                                if (f1 > period && period != null)
                                 {
                                     f1 = 0f; // fix wraparound
                                     p_Command.SubFunction.Execute(gameTime, owner, sender);
@@ -938,16 +937,16 @@ namespace DataDrivenGameFW
                             }
                         case "DecrementLife":
                             {
-                                int x = 1;
+                                int amount = 1;
                                 if (p_Command.HasArgument("Value"))
                                 {
                                     float? value = p_Command.ResolveArgumentFloat(owner, "Value", false);
                                     // The amount is truncated toward zero. For example, 1.9
                                     // removes 1 life. The sub-function always runs afterward,
                                     // whether or not lives remain.
-                                    x = (int)value.Value;
+                                    amount = (int)value.Value;
                                 }
-                                C2DGame.Instance.lifes -= x;
+                                C2DGame.Instance.lifes -= amount;
                                 p_Command.SubFunction.Execute(gameTime, owner, sender);
                                 break;
                             }
