@@ -479,12 +479,12 @@ namespace DataDrivenGameFW
 
         private void DrawLifes()
         {
-            string scoreText = string.Format("LIFES {0}", lifes);
-            Vector2 scorePos = new Vector2();
-            scorePos.X = 10;
-            scorePos.Y = 20;
+            string lifesText = string.Format("LIFES {0}", lifes);
+            Vector2 lifesPos = new Vector2();
+            lifesPos.X = 10;
+            lifesPos.Y = 20;
 
-            font.DrawString(scorePos, Color.Black, 1.0f, scoreText);
+            font.DrawString(lifesPos, Color.Black, 1.0f, lifesText);
         }
 
 
@@ -612,7 +612,7 @@ namespace DataDrivenGameFW
                 }
 
                 // Only this element's own Object children name the objects it refers to.
-                XmlNodeList commands = xmlElement.SelectNodes("Object");
+                XmlNodeList objectElements = xmlElement.SelectNodes("Object");
 
                 // How many instances of the object should be created
                 int count = 1;
@@ -622,10 +622,10 @@ namespace DataDrivenGameFW
                 }
 
                 // Optional Name
-                string Name = null;
+                string name = null;
                 if (xmlElement.HasAttribute("Name"))
                 {
-                    Name = xmlElement.GetAttribute("Name");
+                    name = xmlElement.GetAttribute("Name");
                 }
 
                 // Count instances share the same position and name. A Count of zero or less
@@ -634,15 +634,15 @@ namespace DataDrivenGameFW
                 {
                     // A TypeName with no matching Object definition throws KeyNotFoundException
                     // from the dictionary.
-                    ObjectInstance objectInstance = new ObjectInstance(objectDefinitions[typeName], commands);
+                    ObjectInstance objectInstance = new ObjectInstance(objectDefinitions[typeName], objectElements);
                     objectInstances.Add(objectInstance);
                     objectInstance.SetParameter("Position", pos);
                     objectInstance.SetParameter("WorldPosition", worldPos);
                     objectInstance.SetParameter("InitialWorldPosition", initialWorldPos);
                     objectInstance.IsDead = false;
-                    if (!String.IsNullOrEmpty(Name))
+                    if (!String.IsNullOrEmpty(name))
                     {
-                        objectInstance.Name = Name;
+                        objectInstance.Name = name;
                     }
 
                     // See if there are references to other objects
@@ -710,10 +710,10 @@ namespace DataDrivenGameFW
  
             // Only the name is compared and the type argument is not used, so the first component
             // with a matching name wins.
-            foreach (NamedDrawableGameComponent nameObject in m_Objects)
+            foreach (NamedDrawableGameComponent component in m_Objects)
             {
-                if (nameObject.getName() == name)
-                    return nameObject;
+                if (component.getName() == name)
+                    return component;
             }
             return null;
         }
