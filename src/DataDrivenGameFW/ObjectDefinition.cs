@@ -156,11 +156,11 @@ namespace DataDrivenGameFW
                 controlFunc.Function = new Function(functionElement);
                 if (functionElement.HasAttribute("Debounce"))
                 {
-                    float millis = float.Parse(functionElement.GetAttribute("Debounce"), CultureInfo.InvariantCulture);
+                    float seconds = float.Parse(functionElement.GetAttribute("Debounce"), CultureInfo.InvariantCulture);
                     // TimeSpan counts 100 ns ticks, 10,000,000 per second, so the attribute value
                     // is scaled as seconds. For example "0.25" becomes 2,500,000 ticks, a 250 ms
                     // gap between calls.
-                    controlFunc.Debounce = new TimeSpan((int)(millis * 10000000));
+                    controlFunc.Debounce = new TimeSpan((int)(seconds * 10000000));
                 }
                 // ControlFunction is created without a Debounce. Its Debounce and NextThreshold
                 // stay zero unless the attribute is present.
@@ -238,10 +238,10 @@ namespace DataDrivenGameFW
             base.Draw(gameTime);
         }
 
-        public void Draw(GameTime gameTime, NamedDrawableGameComponent ndgc)
+        public void Draw(GameTime gameTime, NamedDrawableGameComponent component)
         {
-            if (ndgc == null) return;
-            ndgc.Draw(gameTime);
+            if (component == null) return;
+            component.Draw(gameTime);
         }
         public void Draw(Vector2 position, float rotation, AnimatedVisual vis)
         {
