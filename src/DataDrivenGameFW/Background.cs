@@ -55,11 +55,11 @@ namespace DataDrivenGameFW
             }
             if (element.HasAttribute("HorizontalWrap"))
             {
-                xwrap = ParseString(element.GetAttribute("HorizontalWrap"));
+                xwrap = ParseAddressMode(element.GetAttribute("HorizontalWrap"));
             }
             if (element.HasAttribute("VerticalWrap"))
             {
-                ywrap = ParseString(element.GetAttribute("VerticalWrap"));
+                ywrap = ParseAddressMode(element.GetAttribute("VerticalWrap"));
             }
             
             if (element.HasAttribute("Order"))
@@ -131,7 +131,7 @@ namespace DataDrivenGameFW
         /// </summary>
         protected override void LoadGraphicsContent(bool loadAllContent)
         {
-            gd = (GraphicsDevice)((IGraphicsDeviceService)Game.Services.GetService(typeof(IGraphicsDeviceService))).GraphicsDevice;
+            gd = ((IGraphicsDeviceService)Game.Services.GetService(typeof(IGraphicsDeviceService))).GraphicsDevice;
 
             spriteReference = C2DGame.Instance.spriteCache.GetSpriteReference(filename);
 
@@ -209,7 +209,7 @@ namespace DataDrivenGameFW
         /// <summary>
         /// Case-sensitive. Any unrecognised text falls back to Border.
         /// </summary>
-        private TextureAddressMode ParseString(string text)
+        private TextureAddressMode ParseAddressMode(string text)
         {
             if (text.Equals("Clamp"))
             {
