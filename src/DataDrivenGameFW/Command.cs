@@ -31,10 +31,10 @@ namespace DataDrivenGameFW
                 Arguments.Add(attrib.Name,attrib.Value);
             }
 
-            XmlNodeList full_entry = element.SelectNodes("*");
+            XmlNodeList children = element.SelectNodes("*");
             // SubFunction stays null when the element has no child elements, so callers must check
             // it before use.
-            if (full_entry.Count > 0)
+            if (children.Count > 0)
             {
                 // The whole element is passed, not the child list, so Function reads the children
                 // itself.
@@ -74,8 +74,7 @@ namespace DataDrivenGameFW
         /// </summary>
         public static bool ParseBool(string value)
         {
-            bool result = bool.Parse(value);
-            return result;
+            return bool.Parse(value);
         }
 
         /// <summary>
@@ -130,8 +129,7 @@ namespace DataDrivenGameFW
         {
             if (Arguments.ContainsKey(name))
             {
-                bool result = bool.Parse(Arguments[name]);
-                return result;
+                return bool.Parse(Arguments[name]);
             }
             if (optional)
             {
