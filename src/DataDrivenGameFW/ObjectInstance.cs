@@ -44,7 +44,7 @@ namespace DataDrivenGameFW
         /// ParameterInstance, and the constructed object is registered with the game's physics.
         /// Destroy must be called to unregister it.
         /// </summary>
-        public ObjectInstance(ObjectDefinition definition, XmlNodeList list)
+        public ObjectInstance(ObjectDefinition definition, XmlNodeList objectElements)
         {
             this.definition = definition;
 
@@ -67,7 +67,7 @@ namespace DataDrivenGameFW
                     // Every child element is matched against the existing instances by
                     // case-insensitive name. The last match wins, so a duplicate name leaves the
                     // parameter pointing at the later instance.
-                    foreach (XmlElement child in list)
+                    foreach (XmlElement child in objectElements)
                     {
                         String name = child.GetAttribute("Name");
                         foreach (ObjectInstance instance in C2DGame.Instance.objectInstances)
