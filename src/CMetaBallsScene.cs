@@ -91,7 +91,7 @@ public class CMetaBallsScene : CScene
 				m_TexGBuffer[i] );
 			Demo360.CFramework.GraphicsDevice.Clear(
 				ClearOptions.Target | ClearOptions.DepthBuffer,
-				new Color( BLOB_TEXSIZE, 0, BLOB_TEXSIZE, 0 ),
+				new Color( 64, 0, 64, 0 ),
 				1.0f, 0 );
 			// Resolve the backbuffer			
 			Demo360.CFramework.GraphicsDevice.ResolveRenderTarget(0);
@@ -113,7 +113,7 @@ public class CMetaBallsScene : CScene
 			m_TexBlank );
 		Demo360.CFramework.GraphicsDevice.Clear(
 			ClearOptions.Target | ClearOptions.DepthBuffer,
-			new Color( 0, BLOB_TEXSIZE, 0, 0 ),
+			new Color( 0, 64, 0, 0 ),
 			1.0f, 0 );
 		// Resolve the backbuffer			
 		Demo360.CFramework.GraphicsDevice.ResolveRenderTarget(0);
