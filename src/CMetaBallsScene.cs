@@ -68,7 +68,7 @@ public class CMetaBallsScene : CScene
 		///////////////////////////////////////////////////////////////////////
 
 		// RenderTarget backup
-		RenderTarget prReenderTargetBackup = Demo360.CFramework.GraphicsDevice.GetRenderTarget( 0 );
+		RenderTarget prRenderTargetBackup = Demo360.CFramework.GraphicsDevice.GetRenderTarget( 0 );
 
 		// Eight targets form two sets at offsets 0 and 4. Within a set, slot +0 holds color and +1
 		// normal from the blob step; +2 holds color and +3 normal from the blend step.
@@ -120,7 +120,7 @@ public class CMetaBallsScene : CScene
 
 		// Restores the target active on entry so later drawing goes where the caller expects.
 		Demo360.CFramework.GraphicsDevice.SetRenderTarget( 0,
-			prReenderTargetBackup as RenderTarget2D );
+			prRenderTargetBackup as RenderTarget2D );
 
 		// Blob points
 		///////////////////////////////////////////////////////////////////////
@@ -194,7 +194,7 @@ public class CMetaBallsScene : CScene
 		Demo360.CFramework.GraphicsDevice.RenderState.DepthBufferEnable = false;
 
 		// RenderTarget backup
-		RenderTarget prReenderTargetBackup = Demo360.CFramework.GraphicsDevice.GetRenderTarget( 0 );
+		RenderTarget prRenderTargetBackup = Demo360.CFramework.GraphicsDevice.GetRenderTarget( 0 );
 
 		// Clear blob render buffers
 		for ( int i = 0; i < 2; ++i )
@@ -357,7 +357,7 @@ public class CMetaBallsScene : CScene
 
 		// Restored before lighting so BlobLight draws into the caller's target.
 		Demo360.CFramework.GraphicsDevice.SetRenderTarget( 0,
-			prReenderTargetBackup as RenderTarget2D );
+			prRenderTargetBackup as RenderTarget2D );
 
 
 		// Render metaballs
