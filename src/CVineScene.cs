@@ -120,7 +120,7 @@ public class CVineScene : CScene
 
         m_Camera = new CCamera();
         m_Camera.Focus = new Vector3(0.0f, 0.0f, 0.0f);
-        m_Camera.Position = new Vector3(0.0f, 0.0f, BALL_ROTATION_START);
+        m_Camera.Position = new Vector3(0.0f, 0.0f, 60.0f);
         m_Camera.Rotation = new Vector3(0.0f, 180.0f, 0.0f);
 
         m_CameraRotation = 0.0f;
@@ -577,7 +577,7 @@ public class CVineScene : CScene
             // The ball moves along x from -30 to 0, with y always 0.75 * x, spins from 60 to -360
             // degrees and shrinks from 0.36 to 0.0525.
             m_BallMtx =
-                Matrix.CreateRotationZ(MathHelper.ToRadians(LOGO_FADE_OUT_TIME)) *
+                Matrix.CreateRotationZ(MathHelper.ToRadians(20.0f)) *
                 Matrix.CreateRotationX(MathHelper.ToRadians(5.0f)) *
                 Matrix.CreateRotationY(MathHelper.ToRadians(-120 + current_ball_rotation)) *
                 Matrix.CreateScale(current_ball_scale) *
@@ -595,7 +595,7 @@ public class CVineScene : CScene
             }
 
             m_Camera.Focus = m_CameraFocus = new Vector3(0.0f, 0.0f, 0.0f);
-            m_Camera.Position = m_CameraPosition = new Vector3(0.0f, 0.0f, BALL_ROTATION_START);
+            m_Camera.Position = m_CameraPosition = new Vector3(0.0f, 0.0f, 60.0f);
 
             UpdateCamera(time, false);
         }
