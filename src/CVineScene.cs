@@ -189,7 +189,7 @@ public class CVineScene : CScene
         // Vines start evenly spaced on a unit circle in the XZ plane, 360 / 19 degrees apart.
         for ( int i = 0; i < NUM_VINES; ++i )
         {
-            Matrix rot_mat = Matrix.CreateRotationY( ( float )i * MathHelper.ToRadians( ( 360.0f / ( float )NUM_VINES ) ) );
+            Matrix rot_mat = Matrix.CreateRotationY( i * MathHelper.ToRadians( ( 360.0f / NUM_VINES ) ) );
             m_VinePosition[ i ] = Vector3.Transform( 1.0f * Vector3.Right, rot_mat );
             m_Vine[ i ] = new CVine( m_VinePosition[ i ], i );
         }
@@ -258,7 +258,7 @@ public class CVineScene : CScene
 
         // The ball overlay and the blit below both fade with the background. m_BackColor runs from
         // 200 down to 0, so color_ratio runs from 1 to 0.
-        float color_ratio = (float)m_BackColor / 200.0f;
+        float color_ratio = m_BackColor / 200.0f;
         byte color = (byte)( m_BackColor + 16 );
 
         CFramework.GraphicsDevice.Clear( ClearOptions.Target | ClearOptions.DepthBuffer, new Color( color, color, color, 255) , 1.0f, 0 );
@@ -504,7 +504,7 @@ public class CVineScene : CScene
                 }
 
                 Vector3 dir = m_VinePosition[i] - m_VinePosition[j];
-                float dist = (float)Math.Sqrt((float)dir.LengthSquared());
+                float dist = (float)Math.Sqrt(dir.LengthSquared());
                 
                 // The push grows with the square of the overlap. For example, at a distance of 1.5
                 // the overlap is 0.5, giving a push of 0.25 along the separating direction. Pairs
@@ -545,7 +545,7 @@ public class CVineScene : CScene
 
             // Untracked calls keep the stored focus and position and only reapply the roll and
             // offsets.
-            m_CameraFocus = CMath.BlendTwoVariables(m_CameraFocus, average_position / (float)NUM_VINES, 1.7f, elapsed_time);
+            m_CameraFocus = CMath.BlendTwoVariables(m_CameraFocus, average_position / NUM_VINES, 1.7f, elapsed_time);
             m_CameraPosition = CMath.BlendTwoVariables(m_CameraPosition, m_WantedFocus, 0.6f, elapsed_time);
         }
         Vector3 camera_dir = Vector3.Normalize(m_CameraPosition - m_CameraFocus);
@@ -690,7 +690,7 @@ public class CVineScene : CScene
                 {
                     m_Buffer[b].m_SliceInfo[i] = new SliceInfo();
 
-                    m_Buffer[b].m_SliceInfo[i].m_Position = new Vector3[8];
+                    m_Buffer[b].m_SliceInfo[i].m_Position = new Vector3[NUM_SLICE_POINTS];
 
                     for (int j = 0; j < NUM_SLICE_POINTS; j++)
                     {
