@@ -17,9 +17,9 @@ public class CTunnelScene : CScene
     float m_fTimer = 0;
 
     bool use_postprocess = true;
-    bool texteralternative = true;
+    bool use_tunnel_tex = true;
 
-    int test;
+    int camera_slice;
 
     Vector3 meshposition;
     Matrix mesh_mtx;
@@ -47,7 +47,7 @@ public class CTunnelScene : CScene
 
     public CTunnelScene()
     {
-        if (texteralternative)
+        if (use_tunnel_tex)
             m_tTex = m_ContentManager.Load<Texture2D>(@"Media\Textures\tunnel_tex");
         else
             m_tTex = m_ContentManager.Load<Texture2D>(@"Media\Textures\test");
@@ -104,7 +104,7 @@ public class CTunnelScene : CScene
 
             // i is both the vertex base and the ring's rotation in degrees, so each ring turns 4
             // degrees more than the last. The loop runs 401 times, filling vertices 0 to 1603.
-            for (int i = 0; i <= 400 * 4; i += 4)
+            for (int i = 0; i <= MAX_SLICES * NUM_SLICE_POINTS; i += 4)
             {
                 // Each ring is a 2x2 square offset by (radi, dist) and rotated by i degrees; the
                 // four corners below go round it in order.
@@ -113,28 +113,28 @@ public class CTunnelScene : CScene
                   (1 + dist) * (float)System.Math.Sin(MathHelper.ToRadians(i)),
                   (1 + dist) * (float)System.Math.Cos(MathHelper.ToRadians(i)) +
                   (-1 + radi) * (float)System.Math.Sin(MathHelper.ToRadians(i)),
-                  (float)fThisX);
+                  fThisX);
 
                 m_Verts[i + 1].Position = new Vector3(
                   (-1 + radi) * (float)System.Math.Cos(MathHelper.ToRadians(i)) -
                   (-1 + dist) * (float)System.Math.Sin(MathHelper.ToRadians(i)),
                   (-1 + dist) * (float)System.Math.Cos(MathHelper.ToRadians(i)) +
                   (-1 + radi) * (float)System.Math.Sin(MathHelper.ToRadians(i)),
-                  (float)fThisX);
+                  fThisX);
 
                 m_Verts[i + 2].Position = new Vector3(
                   (1 + radi) * (float)System.Math.Cos(MathHelper.ToRadians(i)) -
                   (-1 + dist) * (float)System.Math.Sin(MathHelper.ToRadians(i)),
                   (-1 + dist) * (float)System.Math.Cos(MathHelper.ToRadians(i)) +
                   (1 + radi) * (float)System.Math.Sin(MathHelper.ToRadians(i)),
-                  (float)fThisX);
+                  fThisX);
 
                 m_Verts[i + 3].Position = new Vector3(
                   (1 + radi) * (float)System.Math.Cos(MathHelper.ToRadians(i)) -
                   (1 + dist) * (float)System.Math.Sin(MathHelper.ToRadians(i)),
                   (1 + dist) * (float)System.Math.Cos(MathHelper.ToRadians(i)) +
                   (1 + radi) * (float)System.Math.Sin(MathHelper.ToRadians(i)),
-                  (float)fThisX);
+                  fThisX);
 
                 // v alternates 0 and 1 per ring, so each gap between rings spans the whole
                 // texture, forwards then backwards.
@@ -274,7 +274,7 @@ public class CTunnelScene : CScene
             Matrix mtxModelspace = Matrix.CreateScale(0.1f)*
                 Matrix.CreateTranslation(m_Camera.Position + 2.0f * m_Camera.ViewMtx.Forward);
 
-            Matrix m_mtxModelViewProjection = mtxModelspace * m_Camera.ViewMtx * m_Camera.ProjectionMtx;
+            Matrix mtxModelViewProjection = mtxModelspace * m_Camera.ViewMtx * m_Camera.ProjectionMtx;
 
             foreach (ModelMesh mesh in m_AbstractMesh.Meshes)
             {
@@ -282,7 +282,7 @@ public class CTunnelScene : CScene
                 {
                     effect.CurrentTechnique = effect.Techniques["VertexWobble"];
                     effect.Parameters["g_fTimer"].SetValue(m_fTimer);
-                    effect.Parameters["g_mtxWorldViewProj"].SetValue(m_mtxModelViewProjection);
+                    effect.Parameters["g_mtxWorldViewProj"].SetValue(mtxModelViewProjection);
                     effect.Parameters["g_texGradeTex"].SetValue(m_AbstractTexture);
                     effect.CommitChanges();
                 }
@@ -338,26 +338,26 @@ public class CTunnelScene : CScene
             Matrix.CreateTranslation(new Vector3(0, 0, (10.0f * m_fRotation)));
 
         // Slice k sits at model z = -k and is shifted by M43, so slice M43+4 lands near world z =
-        // -4. With m_fRotation 1, M43 is 10, test is 14, and vertices 56 to 59 are averaged.
-        test = ((int)mesh_mtx.M43 + 4) % MAX_SLICES;
+        // -4. With m_fRotation 1, M43 is 10, camera_slice is 14, and vertices 56 to 59 are averaged.
+        camera_slice = ((int)mesh_mtx.M43 + 4) % MAX_SLICES;
 
         float cenX = 0.0f;
         float cenY = 0.0f;
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < NUM_SLICE_POINTS; i++)
         {
-            // Only vertices 0 to 1603 are written; test wraps at MAX_SLICES, so it stays on the
+            // Only vertices 0 to 1603 are written; camera_slice wraps at MAX_SLICES, so it stays on the
             // written rings.
-            cenX = (cenX + m_Verts[(test * 4) + i].Position.X);
-            cenY = (cenY + m_Verts[(test * 4) + i].Position.Y);
+            cenX = (cenX + m_Verts[(camera_slice * NUM_SLICE_POINTS) + i].Position.X);
+            cenY = (cenY + m_Verts[(camera_slice * NUM_SLICE_POINTS) + i].Position.Y);
         }
-        cenX = (cenX / 4);
-        cenY = (cenY / 4);
+        cenX = (cenX / NUM_SLICE_POINTS);
+        cenY = (cenY / NUM_SLICE_POINTS);
 
         if (set)
         {
             m_Camera.Position = new Vector3(cenX, cenY, 1.0f);
-            m_Camera.Focus = new Vector3(cenX + (float)System.Math.Sin(test * 0.05f) * 1.0f,
-                            cenY - (float)System.Math.Sin(test * 0.08f) * 1.0f, -4.0f);
+            m_Camera.Focus = new Vector3(cenX + (float)System.Math.Sin(camera_slice * 0.05f) * 1.0f,
+                            cenY - (float)System.Math.Sin(camera_slice * 0.08f) * 1.0f, -4.0f);
             return;
         }
 
