@@ -122,11 +122,11 @@ public class CWriterScene : CScene
         // point at the face centre twice, once in each colour, so it can be split into two
         // triangles of one colour and two of the other.
         cubeVertices = new VertexPositionColor[60];
-        Vector3 topPoint = new Vector3(0, 0, 1);
-        Vector3 bottomPoint = new Vector3(0, 1, 0);
+        Vector3 frontPoint = new Vector3(0, 0, 1);
+        Vector3 topPoint = new Vector3(0, 1, 0);
         Vector3 leftPoint = new Vector3(-1, 0, 0);
         Vector3 rightPoint = new Vector3(1, 0, 0);
-        Vector3 frontPoint = new Vector3(0, -1, 0);
+        Vector3 bottomPoint = new Vector3(0, -1, 0);
         Vector3 backPoint = new Vector3(0, 0, -1);
                                 
         Vector3 topLeftFront = new Vector3(-1, 1, 1);
@@ -146,13 +146,13 @@ public class CWriterScene : CScene
         cubeVertices[1] = new VertexPositionColor(bottomLeftFront, color[colorIndex]);
         cubeVertices[2] = new VertexPositionColor(topRightFront, color[colorIndex]);
         cubeVertices[3] = new VertexPositionColor(bottomRightFront, color[colorIndex]);
-        cubeVertices[4] = new VertexPositionColor(topPoint, color[colorIndex]);
+        cubeVertices[4] = new VertexPositionColor(frontPoint, color[colorIndex]);
 
         cubeVertices[5] = new VertexPositionColor(topLeftFront, color[1 - colorIndex]);
         cubeVertices[6] = new VertexPositionColor(bottomLeftFront, color[1 - colorIndex]);
         cubeVertices[7] = new VertexPositionColor(topRightFront, color[1 - colorIndex]);
         cubeVertices[8] = new VertexPositionColor(bottomRightFront, color[1 - colorIndex]);
-        cubeVertices[9] = new VertexPositionColor(topPoint, color[1 - colorIndex]);
+        cubeVertices[9] = new VertexPositionColor(frontPoint, color[1 - colorIndex]);
 
         // Back face.
         cubeVertices[10] = new VertexPositionColor(topLeftBack, color[colorIndex]);
@@ -172,26 +172,26 @@ public class CWriterScene : CScene
         cubeVertices[21] = new VertexPositionColor(topRightBack, color[colorIndex]);
         cubeVertices[22] = new VertexPositionColor(topLeftBack, color[colorIndex]);
         cubeVertices[23] = new VertexPositionColor(topRightFront, color[colorIndex]);
-        cubeVertices[24] = new VertexPositionColor(bottomPoint, color[colorIndex]);
+        cubeVertices[24] = new VertexPositionColor(topPoint, color[colorIndex]);
 
         cubeVertices[25] = new VertexPositionColor(topLeftFront, color[1 - colorIndex]);
         cubeVertices[26] = new VertexPositionColor(topRightBack, color[1 - colorIndex]);
         cubeVertices[27] = new VertexPositionColor(topLeftBack, color[1 - colorIndex]);
         cubeVertices[28] = new VertexPositionColor(topRightFront, color[1 - colorIndex]);
-        cubeVertices[29] = new VertexPositionColor(bottomPoint, color[1 - colorIndex]);
+        cubeVertices[29] = new VertexPositionColor(topPoint, color[1 - colorIndex]);
 
         // Bottom face.
         cubeVertices[30] = new VertexPositionColor(bottomLeftFront, color[colorIndex]);
         cubeVertices[31] = new VertexPositionColor(bottomLeftBack, color[colorIndex]);
         cubeVertices[32] = new VertexPositionColor(bottomRightBack, color[colorIndex]);
         cubeVertices[33] = new VertexPositionColor(bottomRightFront, color[colorIndex]);
-        cubeVertices[34] = new VertexPositionColor(frontPoint, color[colorIndex]);
+        cubeVertices[34] = new VertexPositionColor(bottomPoint, color[colorIndex]);
 
         cubeVertices[35] = new VertexPositionColor(bottomLeftFront, color[1 - colorIndex]);
         cubeVertices[36] = new VertexPositionColor(bottomLeftBack, color[1 - colorIndex]);
         cubeVertices[37] = new VertexPositionColor(bottomRightBack, color[1 - colorIndex]);
         cubeVertices[38] = new VertexPositionColor(bottomRightFront, color[1 - colorIndex]);
-        cubeVertices[39] = new VertexPositionColor(frontPoint, color[1 - colorIndex]);
+        cubeVertices[39] = new VertexPositionColor(bottomPoint, color[1 - colorIndex]);
 
         // Left face.
         cubeVertices[40] = new VertexPositionColor(topLeftFront, color[1 - colorIndex]);
@@ -415,10 +415,9 @@ public class CWriterScene : CScene
         move_X -= 0.09f;        
         
         RotationAngle += time;
-        float max_angle = MathHelper.TwoPi;
 
         // Keeps the angle within 0..2π so it does not grow without bound.
-        RotationAngle %= max_angle;
+        RotationAngle %= MathHelper.TwoPi;
 
         n_letter++;
 
