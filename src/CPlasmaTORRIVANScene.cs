@@ -46,7 +46,7 @@ public class CPlasmaTORRIVANScene : CScene
 
 
     public GraphicsDevice device;
-    int g, h, b, e, f, i, sx, sy;
+    int text_idx, h, b, e, f, glyph, sx, sy;
 
     private TORRIVAN_2DEffect m_TORRIVAN_2DEffect1;
     private TORRIVAN_2DEffect m_TORRIVAN_2DEffect2;
@@ -78,15 +78,15 @@ public class CPlasmaTORRIVANScene : CScene
         offset %= w;
         if (offset == 0)
         {
-            g++;
-            g %= p_sText.Length;
-            i = p_sText[g];
-            i -= 97;
+            text_idx++;
+            text_idx %= p_sText.Length;
+            glyph = p_sText[text_idx];
+            glyph -= 97;
 
-            if (i >= 0)
+            if (glyph >= 0)
             {
                 sy = 0;
-                sx = (int)(i * w);
+                sx = (int)(glyph * w);
             }
             else
             {
@@ -94,8 +94,8 @@ public class CPlasmaTORRIVANScene : CScene
                 sx = (int)(37 * w);
             }
 
-            if (p_sText[g] == '.') sx = (int)(36 * w);
-            if (p_sText[g] == '\'') sx = (int)(39 * w);
+            if (p_sText[text_idx] == '.') sx = (int)(36 * w);
+            if (p_sText[text_idx] == '\'') sx = (int)(39 * w);
 
 
         }
@@ -373,7 +373,7 @@ public class CPlasmaTORRIVANScene : CScene
         public GraphicsDevice device;
         Texture2D tt;
 
-        int g, h, b, e, f, i, sx, sy;
+        int text_idx, h, b, e, f, glyph, sx, sy;
         uint offset;
         private uint cos1, cos2, cos3;
         char col;
@@ -519,17 +519,17 @@ public class CPlasmaTORRIVANScene : CScene
             offset %= w;
             if (offset == 0)
             {
-                g++;
-                g %= p_sText.Length;
-                i = p_sText[g];
-                // The glyph index comes from the distance to 'a'; with w = 16, 'c' gives i = 2 and
+                text_idx++;
+                text_idx %= p_sText.Length;
+                glyph = p_sText[text_idx];
+                // The glyph index comes from the distance to 'a'; with w = 16, 'c' gives glyph = 2 and
                 // sx = 32. Anything below 'a', such as a space, uses glyph 37.
-                i -= 97;
+                glyph -= 97;
 
-                if (i >= 0)
+                if (glyph >= 0)
                 {
                     sy = 0;
-                    sx = (int)(i * w);
+                    sx = (int)(glyph * w);
                 }
                 else
                 {
@@ -539,8 +539,8 @@ public class CPlasmaTORRIVANScene : CScene
 
                 // These run after the branch above, so '.' and the apostrophe override the default
                 // glyph 37.
-                if (p_sText[g] == '.') sx = (int)(36 * w);
-                if (p_sText[g] == '\'') sx = (int)(39 * w);
+                if (p_sText[text_idx] == '.') sx = (int)(36 * w);
+                if (p_sText[text_idx] == '\'') sx = (int)(39 * w);
 
 
             }
