@@ -60,7 +60,7 @@ public class CPlasmaTORRIVANScene : CScene
     {
         for (int i = 0; i < 640; i++)
         {
-            cosinus[i] = (uint)(Math.Cos(6.2831855f * i / 320f)) * 32 + 32;
+            cosinus[i] = (uint)(Math.Cos(MathHelper.TwoPi * i / 320f)) * 32 + 32;
         }
     }
 
@@ -410,7 +410,7 @@ public class CPlasmaTORRIVANScene : CScene
             // GetPixel.
             bmp_img.texture = content.Load<Texture2D>("Content\\textures\\FNT2");
 
-            // init_cosinus fills the table first, then the loop at line 382 overwrites every entry
+            // init_cosinus fills the table first, then the loop below overwrites every entry
             // up to 640 with the 256-period table that the plasma actually reads.
             init_plasma_pal();
             // Initialisation
@@ -471,7 +471,7 @@ public class CPlasmaTORRIVANScene : CScene
         {
             for (int i = 0; i < 640; i++)
             {
-                cosinus[i] = (uint)(Math.Cos(6.2831855f * i / 320f)) * 32 + 32;
+                cosinus[i] = (uint)(Math.Cos(MathHelper.TwoPi * i / 320f)) * 32 + 32;
             }
         }
 
@@ -551,10 +551,10 @@ public class CPlasmaTORRIVANScene : CScene
                     scrolling_buffer[x, y] = scrolling_buffer[x + 1, y];
 
             // Centres the glyph vertically; with h = 24, rows 116 to 139 get the new column.
-            int decH = (int)(128 - h / 2);
+            int decH = (int)(SIZE/2 - h / 2);
 
             for (int yf = 0; yf < (int)h; yf++)
-                scrolling_buffer[255, yf + decH] = fnt_buffer[offset + sx, yf];
+                scrolling_buffer[SIZE-1, yf + decH] = fnt_buffer[offset + sx, yf];
 
             // Squizz buffer
             TORRIVAN_SquizzBuffer(tps, p_nMode);
@@ -665,11 +665,11 @@ public class CPlasmaTORRIVANScene : CScene
                     {
                         // Moves each column up or down by a sine of its x, at most 5 pixels.
                         // Negative rows wrap by adding 256.
-                        int truc = (int)(j + Math.Sin(i * Math.PI * 2 / 256) * ampH);
-                        if (truc < 0) truc = 256 + truc;
+                        int truc = (int)(j + Math.Sin(i * Math.PI * 2 / SIZE) * ampH);
+                        if (truc < 0) truc = SIZE + truc;
                         // This works in place on scrolling_buffer, so the bend builds up from
                         // frame to frame and rows may read values already moved.
-                        scrolling_buffer[i, (int)j] = scrolling_buffer[i, truc % 256];
+                        scrolling_buffer[i, (int)j] = scrolling_buffer[i, truc % SIZE];
                     }
             }
 
@@ -706,7 +706,7 @@ public class CPlasmaTORRIVANScene : CScene
                     double air = a + Math.Sin(angle + dxa) * a;
 
                     for (int i = 0; i < SIZE; i++)
-                        effect_buffer[anim, (int)((i + air) % 256)] = scrolling_buffer[anim, i];
+                        effect_buffer[anim, (int)((i + air) % SIZE)] = scrolling_buffer[anim, i];
 
                     anim++;
                 }
@@ -725,7 +725,7 @@ public class CPlasmaTORRIVANScene : CScene
                     double decar = a + Math.Sin(angle) * a;
 
                     for (int i = 0; i < SIZE; i++)
-                        effect_buffer[(int)decal, (int)((i + decar) % 256)] = scrolling_buffer[(int)air, i];
+                        effect_buffer[(int)decal, (int)((i + decar) % SIZE)] = scrolling_buffer[(int)air, i];
                 }
             }
         }
