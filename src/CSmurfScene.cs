@@ -417,10 +417,10 @@ public class CSmurfScene : CScene
 		
 		// Bubble sort, repeated until a full pass makes no swap, leaves the farthest first.
 		// Starting at Length - 2 and stopping at 1 keeps entry 0 in place.
-		bool sorted = true;
-		while (sorted)
+		bool swapped = true;
+		while (swapped)
 		{
-			sorted = false;
+			swapped = false;
 			for (int i = m_Object.Length - 2; i >= 1; i--)
 			{
 				if (depth[i] < depth[i+1])
@@ -433,7 +433,7 @@ public class CSmurfScene : CScene
 					m_DrawOrder[i] = m_DrawOrder[i+1];
 					m_DrawOrder[i+1] = newOrder;
 					
-					sorted = true;
+					swapped = true;
 				}
 			}
 		}

@@ -245,12 +245,12 @@ public class CStarwarsScene : CScene
 
             CFont font = CGfxHelper.LargeFont;
 
-            int fogfix = m_LineNumber * font.Height;
+            int row_y = m_LineNumber * font.Height;
             // Wraps the row into the target. With 32 rows, line 40 lands in row 8, on top of line
             // 8.
-            fogfix %= m_ScrollTarget[0].Height;
+            row_y %= m_ScrollTarget[0].Height;
            
-            Vector2 pos = new Vector2(CFramework.ScreenWidth * 0.5f,fogfix);
+            Vector2 pos = new Vector2(CFramework.ScreenWidth * 0.5f,row_y);
 
             CFramework.GraphicsDevice.RenderState.AlphaBlendEnable = false;
             CFramework.GraphicsDevice.RenderState.AlphaTestEnable = false;

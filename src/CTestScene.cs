@@ -111,7 +111,7 @@ public class CTestScene : CScene
     /// </summary>
     private void RenderDistortTest()
     {
-        Matrix cam = Matrix.CreateRotationY(m_fTimer) * m_Camera.ViewMtx * m_Camera.ProjectionMtx;
+        Matrix worldViewProj = Matrix.CreateRotationY(m_fTimer) * m_Camera.ViewMtx * m_Camera.ProjectionMtx;
         CFramework.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Wheat, 1.0f, 0);
 
         foreach (ModelMesh mesh in m_DistortMesh.Meshes)
@@ -120,7 +120,7 @@ public class CTestScene : CScene
             {
                 effect.CurrentTechnique = effect.Techniques["VertexWobble"];
                 effect.Parameters["g_fTimer"].SetValue(m_fTimer);
-                effect.Parameters["g_mtxWorldViewProj"].SetValue(cam);
+                effect.Parameters["g_mtxWorldViewProj"].SetValue(worldViewProj);
                 effect.Parameters["g_texGradeTex"].SetValue(m_DistortTexture);
                 // CommitChanges is needed because parameters are set on each pass; without it
                 // changes may not reach the device before Draw.
