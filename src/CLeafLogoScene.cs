@@ -122,7 +122,7 @@ public class CLeafLogoScene : CScene
            CGfxHelper.DrawQuad(m_BallTexture,
                                 new Vector2(m_ScreenCenter.X - m_BallTexture.Width * 0.5f * scale, m_ScreenCenter.Y - m_BallTexture.Height * 0.5f * scale), 
                                 new Vector2(m_BallTexture.Width * scale, m_BallTexture.Height * scale), 
-                                new Color(255, 255, 255, (byte)255));
+                                new Color(255, 255, 255, 255));
         }
 
         base.Render();

@@ -248,7 +248,7 @@ public class CRubberGlenzCube
     {
         // enable storing
         RenderTarget rt = CFramework.GraphicsDevice.GetRenderTarget( 0 );
-        CFramework.GraphicsDevice.SetRenderTarget( 0, m_RenderTarget[m_RenderBuffer] as RenderTarget2D );
+        CFramework.GraphicsDevice.SetRenderTarget( 0, m_RenderTarget[m_RenderBuffer] );
         CFramework.GraphicsDevice.Clear( ClearOptions.Target | ClearOptions.DepthBuffer, Vector4.Zero, 1.0f, 0 );
 		
 		// Culling off and depth test off let hidden faces draw through the translucent front

@@ -217,7 +217,7 @@ public class CStarwarsScene : CScene
 
         // Each ScreenHeight of scroll shifts V by a full 1.0, and the quad spans one texture
         // height from that offset. Values past 1 depend on wrap addressing to repeat the target.
-        float texoffset = 1.1f + (1.0f / (float)CFramework.ScreenHeight)*m_fYScroll;
+        float texoffset = 1.1f + (1.0f / CFramework.ScreenHeight)*m_fYScroll;
 
         StarWarsVertices[0].TextureCoordinate.Y = 0.0f + texoffset;
         StarWarsVertices[1].TextureCoordinate.Y = 1.0f + texoffset;
@@ -263,7 +263,7 @@ public class CStarwarsScene : CScene
             // Hack to get some proper background on the
             // first scroll out line. :/
 
-            float rescale = (float)CFramework.ScreenHeight / (float)(32 * CGfxHelper.LargeFont.Height);       
+            float rescale = (float)CFramework.ScreenHeight / (32 * CGfxHelper.LargeFont.Height);       
 
             // Drawn with blending off, this writes transparent black over the row about to be
             // printed, erasing the line left there 32 rows earlier.
