@@ -456,7 +456,7 @@ public static class CGfxHelper
     public static void DebugLine(Vector3 p, Vector3 d, Color col)
     {
         // check limit
-        if (m_DebugLines.Count >= 1024 * 2)
+        if (m_DebugLines.Count >= MAX_DEBUG_LINES * 2)
         {
             return;
         }
