@@ -453,7 +453,7 @@ public static class CGfxHelper
     }
 
     //--------------------------------------------------------------------------------------------------
-    public static void DebugLine(Vector3 p, Vector3 d, Color col)
+    public static void DebugLine(Vector3 start, Vector3 end, Color col)
     {
         // check limit
         if (m_DebugLines.Count >= MAX_DEBUG_LINES * 2)
@@ -463,10 +463,10 @@ public static class CGfxHelper
 
         // add verts
         DebugLineVert debug_vert;
-        debug_vert.pos = p;
+        debug_vert.pos = start;
         debug_vert.color = col;
         m_DebugLines.Add(debug_vert);
-        debug_vert.pos = d;
+        debug_vert.pos = end;
         debug_vert.color = col;
         m_DebugLines.Add(debug_vert);
     }
