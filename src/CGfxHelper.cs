@@ -87,8 +87,7 @@ public static class CGfxHelper
         }
         else
         {
-            DisplayModeCollection m_DisplayModes = GraphicsAdapter.DefaultAdapter.SupportedDisplayModes;
-            foreach (DisplayMode dm in m_DisplayModes)
+            foreach (DisplayMode dm in GraphicsAdapter.DefaultAdapter.SupportedDisplayModes)
             {
                 // Only width and height are compared, so the first listed mode of that size is
                 // accepted, whatever its format or refresh rate.
