@@ -33,19 +33,17 @@ public class CMath
 
     public static Vector2 Rotate( Vector2 vec, float rotation )
     {
-        float rot = rotation;
         // Rotates by -rotation in the usual sense: for vec (1,0) and rotation pi/2 the result is
         // (0,-1).
-        float sin = (float)Math.Sin( rot );
-        float cos = (float)Math.Cos( rot );
+        float sin = (float)Math.Sin( rotation );
+        float cos = (float)Math.Cos( rotation );
         return new Vector2( vec.X * cos - vec.Y * (-sin), vec.X * (-sin) + vec.Y * cos );
     }
 
     public static Vector3 Rotate(Vector3 vec, float rotation)
     {
-        float rot = rotation;
-        float sin = (float)Math.Sin(rot);
-        float cos = (float)Math.Cos(rot);
+        float sin = (float)Math.Sin(rotation);
+        float cos = (float)Math.Cos(rotation);
         // Only X and Y are rotated; Z is always dropped to 0.
         return new Vector3(vec.X * cos - vec.Y * (-sin), vec.X * (-sin) + vec.Y * cos, 0);
     }
