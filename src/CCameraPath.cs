@@ -101,8 +101,8 @@ public class CCameraPath : CObject
         if (KeyPressed(Keys.Space))
         {
             // Space overwrites the current knot with the live camera position and focus.
-            m_CameraPath[m_CurrentKnot] = (Vector3)m_Camera.Position;
-            m_CameraFocusPath[m_CurrentKnot] = (Vector3)m_Camera.Focus;
+            m_CameraPath[m_CurrentKnot] = m_Camera.Position;
+            m_CameraFocusPath[m_CurrentKnot] = m_Camera.Focus;
         }
 
         if (KeyPressed(Keys.I))
