@@ -180,15 +180,15 @@ public class CCameraPath : CObject
             // Draws 100 lines from path to focus at evenly spaced spline positions to show the
             // view direction.
             float end_time = 1.0f;
-            float target_time = end_time / 100.0f;
-            float time_step = 0.0f;
+            float step = end_time / 100.0f;
+            float time = 0.0f;
 
-            while (time_step < end_time)
+            while (time < end_time)
             {
-                Vector3 pos = m_CameraSpline.GetPosition(time_step);
-                Vector3 look = m_CameraFocusSpline.GetPosition(time_step);
+                Vector3 pos = m_CameraSpline.GetPosition(time);
+                Vector3 look = m_CameraFocusSpline.GetPosition(time);
                 CGfxHelper.DebugLine(pos, look, Color.HotPink);
-                time_step += target_time;
+                time += step;
             }
         }
     }
