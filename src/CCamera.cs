@@ -223,10 +223,10 @@ public class CCamera : CObject
         camera.Position = camera.Position + inv_view_mtx.Right * trans_speed * thumb_Xlate.X * elapsed_time;
 
         // Recompute the focus point based on the rotation.
-        Matrix look_rotation = Matrix.CreateRotationX(MathHelper.ToRadians(camera.m_Rotation.X));
-        Matrix perspective_rotation = Matrix.CreateRotationY(MathHelper.ToRadians(camera.m_Rotation.Y));
-        Vector3 look_dir = Vector3.Transform(new Vector3(0.0f, 0.0f, 1.0f), look_rotation);
-        look_dir = Vector3.Transform(look_dir, perspective_rotation);
+        Matrix pitch_rotation = Matrix.CreateRotationX(MathHelper.ToRadians(camera.m_Rotation.X));
+        Matrix yaw_rotation = Matrix.CreateRotationY(MathHelper.ToRadians(camera.m_Rotation.Y));
+        Vector3 look_dir = Vector3.Transform(new Vector3(0.0f, 0.0f, 1.0f), pitch_rotation);
+        look_dir = Vector3.Transform(look_dir, yaw_rotation);
         // The Focus setter also derives m_Rotation again from look_dir and rebuilds the view.
         camera.Focus = camera.Position + look_dir;
     }
