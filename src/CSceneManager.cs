@@ -330,7 +330,7 @@ public class CSceneManager: CObject
     }
 
     // next scene (if transitioning)
-    CFramework.GraphicsDevice.SetRenderTarget(0, (RenderTarget2D)backup_rt);
+    CFramework.GraphicsDevice.SetRenderTarget(0, backup_rt);
 
     if (m_Transition != null)
     {
@@ -372,7 +372,7 @@ public class CSceneManager: CObject
     CGfxHelper.Brightness = 0;
     // Brightness is reset above and the saved target restored so the composite goes to the
     // original output without the pulse applied again.
-    CFramework.GraphicsDevice.SetRenderTarget(0, (RenderTarget2D)backup_rt);
+    CFramework.GraphicsDevice.SetRenderTarget(0, backup_rt);
 
     // enable alpha blending and clear
     CFramework.GraphicsDevice.RenderState.AlphaBlendEnable = true;
