@@ -399,14 +399,14 @@ public class CSceneManager: CObject
   /****************************************************************************
   * SetScene                                                                  *
   ****************************************************************************/
-  private void SetScene(int i,bool start_scene)
+  private void SetScene(int scene_idx,bool start_scene)
   {
     // An empty list or an index past the last scene quits the demo.
     if (m_Scenes.Count > 0)
     {
-      if (i < m_Scenes.Count)
+      if (scene_idx < m_Scenes.Count)
       {
-        m_SceneIdx = i;
+        m_SceneIdx = scene_idx;
 
         // set current scene
         SceneInfo scene_info = (SceneInfo)m_Scenes[m_SceneIdx];
