@@ -84,15 +84,15 @@ public class COverlay : CObject
         Color empColor = new Color(0, 0, 0, 0);
         // bar
         float barWidth = CFramework.ScreenWidth;
-        float barHeight = CFramework.ScreenHeight;
+        float screenHeight = CFramework.ScreenHeight;
 
-        Vector2 barPos = new Vector2(0, barHeight - PROGRESS_OFFSET - m_BarTexture.Height);
+        Vector2 barPos = new Vector2(0, screenHeight - PROGRESS_OFFSET - m_BarTexture.Height);
 
         CGfxHelper.DrawQuad(new Vector2(0, 0), new Vector2(barWidth, BAR_HEIGHT), barColor);
         CGfxHelper.DrawQuad(new Vector2(0, BAR_HEIGHT), new Vector2(barWidth, BAR_SIZE), midColor, empColor, midColor, empColor);
         // This strip lists its corner colours in the opposite order to the top one, mirroring it.
-        CGfxHelper.DrawQuad(new Vector2(0, barHeight - BAR_HEIGHT - BAR_SIZE), new Vector2(barWidth, BAR_SIZE), empColor, midColor, empColor, midColor);
-        CGfxHelper.DrawQuad(new Vector2(0, barHeight - BAR_HEIGHT), new Vector2(barWidth, BAR_HEIGHT), barColor);
+        CGfxHelper.DrawQuad(new Vector2(0, screenHeight - BAR_HEIGHT - BAR_SIZE), new Vector2(barWidth, BAR_SIZE), empColor, midColor, empColor, midColor);
+        CGfxHelper.DrawQuad(new Vector2(0, screenHeight - BAR_HEIGHT), new Vector2(barWidth, BAR_HEIGHT), barColor);
         // music menu
         Vector2 musicPos = barPos - new Vector2(m_MusicBackTexture.Width + 32, MUSIC_OFFSET + m_MusicBackTexture.Height);
 
