@@ -19,8 +19,8 @@ public class CBlurFadeTransition : CTransition
         base.Render(old_scene, new_scene);
         // The fraction must stay within 0..1 for the result to fit a byte.
         byte alpha = (byte)(255.0f * GetTimeAsFraction());
-        Color alpha_col1 = new Color(255, 255, 255, (byte)(255 - alpha));
-        Color alpha_col2 = new Color(255, 255, 255, alpha);
+        Color old_c = new Color(255, 255, 255, (byte)(255 - alpha));
+        Color new_c = new Color(255, 255, 255, alpha);
         CFramework.GraphicsDevice.RenderState.AlphaBlendEnable = true;
         CFramework.PostProcess.BeginRenderStage(CPostProcess.RenderStage.COLOR);
         CGfxHelper.DrawQuad(old_scene.GetTexture(), Vector2.Zero, new Vector2(CFramework.ScreenWidth, CFramework.ScreenHeight), Color.White);
@@ -36,8 +36,8 @@ public class CBlurFadeTransition : CTransition
         // With blending off, the new scene is drawn as the base layer; the blurred old scene is
         // then blended over it with falling alpha.
         CFramework.GraphicsDevice.RenderState.AlphaBlendEnable = false;
-        CGfxHelper.DrawQuad(new_scene.GetTexture(), Vector2.Zero, new Vector2(CFramework.ScreenWidth, CFramework.ScreenHeight), alpha_col2);
+        CGfxHelper.DrawQuad(new_scene.GetTexture(), Vector2.Zero, new Vector2(CFramework.ScreenWidth, CFramework.ScreenHeight), new_c);
         CFramework.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-        CGfxHelper.DrawQuad(CFramework.PostProcess.ReadTarget.GetTexture(), Vector2.Zero, new Vector2(CFramework.ScreenWidth, CFramework.ScreenHeight), alpha_col1);
+        CGfxHelper.DrawQuad(CFramework.PostProcess.ReadTarget.GetTexture(), Vector2.Zero, new Vector2(CFramework.ScreenWidth, CFramework.ScreenHeight), old_c);
     }
 }
