@@ -444,8 +444,8 @@ public class CBugsScene : CScene
                 // Repulsion point under the logo, at half the screen width and 30% of its height;
                 // bugs within 250 pixels turn away from it.
                 Vector2 center = m_Pos - new Vector2(CFramework.ScreenWidth*0.5f, CFramework.ScreenHeight*0.3f);
-                float l = center.Length();
-                if (l<250.0f)
+                float center_distance = center.Length();
+                if (center_distance<250.0f)
                 {
                     center = Vector2.Normalize(center);
                     float angle = (float)System.Math.Atan2(center.X, center.Y);
