@@ -83,9 +83,7 @@ public class C3DLogoScene : CScene
         }
 
         Matrix modelviewmat = worldmat * m_Camera.ViewMtx;
-        // Despite its name this holds the full world-view-projection product, passed as
-        // g_mModelViewProj.
-        Matrix projectionmat = worldmat * m_Camera.ViewMtx * m_Camera.ProjectionMtx;
+        Matrix modelviewprojmat = worldmat * m_Camera.ViewMtx * m_Camera.ProjectionMtx;
 
         foreach (ModelMesh m in m_Mesh.Meshes)
         {
@@ -98,7 +96,7 @@ public class C3DLogoScene : CScene
                 e.Parameters["g_mProj"].SetValue(m_Camera.ProjectionMtx);
                 e.Parameters["g_mModel"].SetValue(worldmat);
                 e.Parameters["g_mModelView"].SetValue(modelviewmat);
-                e.Parameters["g_mModelViewProj"].SetValue(projectionmat);
+                e.Parameters["g_mModelViewProj"].SetValue(modelviewprojmat);
 
                 e.Parameters["g_fFocalPlaneLength"].SetValue(m_Camera.FocalPlane);
 
