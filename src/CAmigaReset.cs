@@ -19,7 +19,7 @@ using DataDrivenGameFW;
 /// </summary>
 public class CAmigaReset : CScene
 {
-    private float m_fRotation;
+    private float m_fPhase;
     private bool reset;
     private bool go_crunch;
     private bool go_oldskool;
@@ -36,7 +36,7 @@ public class CAmigaReset : CScene
     {
         base.Start();
         CFramework.Overlay.Visible = false;
-        m_fRotation = 0;
+        m_fPhase = 0;
         reset = true;
         go_crunch = false;
         go_oldskool = false;
@@ -116,11 +116,11 @@ public class CAmigaReset : CScene
         // The integer part of the counter picks the phase. At 1.5 per second each step lasts about
         // 0.67 s, so no step is skipped at normal frame rates. Phase 5 starts at about 3.3 s, 9 at
         // 6 s, and 13 at about 8.7 s.
-        m_fRotation += time * 1.5f;
+        m_fPhase += time * 1.5f;
 
         // Flags are only set, never cleared, so each phase persists; unlisted values keep the
         // current state.
-        switch ((int)m_fRotation)
+        switch ((int)m_fPhase)
         {
             case 1:
                 reset_col = new Color(80, 80, 80, 255);
