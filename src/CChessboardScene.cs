@@ -49,10 +49,10 @@ public class CChessboardScene : CScene
         ChessEffect.Texture = m_Tex;
         ChessEffect.TextureEnabled = true;
 
-        InitializePointList();
+        InitializeQuad();
     }
 
-    private void InitializePointList()
+    private void InitializeQuad()
     {
         // The four vertices are placeholders; DrawBoard overwrites positions and texture
         // coordinates before every draw.
