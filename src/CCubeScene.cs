@@ -29,7 +29,7 @@ public class CCubeScene : CScene
         m_Mesh = m_ContentManager.Load<Model>(@"Media\Models\teapot");
         m_Texture = m_ContentManager.Load<Texture2D>(@"Media\Textures\bumpmap");
         m_MeshEffect = m_ContentManager.Load<Effect>(@"Media\Shaders\noise");
-        // RenderPostProcessTest expects every mesh effect to have the "Noise" technique and the
+        // RenderMesh expects every mesh effect to have the "Noise" technique and the
         // g_txScene, g_mProj and g_mModelView parameters.
         CGfxHelper.SetModelEffect(m_Mesh, m_MeshEffect);
     }
@@ -58,11 +58,11 @@ public class CCubeScene : CScene
         // Set camera as current
         CCamera.SetCurrentCamera(m_Camera);
 
-        RenderPostProcessTest();
+        RenderMesh();
         base.Render();
     }
 
-    private void RenderPostProcessTest()
+    private void RenderMesh()
     {
         // Setup render constants...
         Demo360.CFramework.GraphicsDevice.RenderState.AlphaBlendEnable = true;
