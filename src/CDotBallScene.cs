@@ -76,7 +76,7 @@ public class CDotBallScene : CScene
 
         // Pass the same 9 x 9 that SPHERE_COLUMNS and SPHERE_ROWS give, because the arrays are
         // sized from those constants and not from the arguments.
-        generateSphere(9, 9);
+        generateSphere(SPHERE_COLUMNS, SPHERE_ROWS);
 
         m_vecBallVelocity       = new Vector3[MAXBALLS];
         m_vecBallPosition       = new Vector3[MAXBALLS];
