@@ -22,7 +22,7 @@ public class CDotBallScene : CScene
     const float    BALL_SPEED = 0.1f;     // Movement speed of the balls
     public int      BALLS = 0;     // Current number of balls
 
-    int             num_balls = 0; // Update counter
+    int             num_updates = 0; // Update counter
     float           m_fRotation;
 
     float movement = 0.0f;
@@ -284,12 +284,12 @@ public class CDotBallScene : CScene
         movement = (float)Math.Cos(m_fRotation) * 0.5f;
         angle += (float)Math.Sin(m_fRotation) * (float)Math.Cos(m_fRotation) * 0.5f;
 
-        num_balls++;
+        num_updates++;
 
         // One more ball every 16 updates, for example BALLS = 2 after 32 updates. Once BALLS
         // reaches MAXBALLS the check stops further growth.
         if (BALLS < MAXBALLS)
-            BALLS = num_balls >> 4;
+            BALLS = num_updates >> 4;
 
         // Undrawn balls move too. Bounce checks run only in Render, for the first BALLS balls.
         for (int i = 0; i < MAXBALLS; i++)

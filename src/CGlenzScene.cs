@@ -10,7 +10,7 @@ public class CGlenzScene : CScene
 {
 	private const float CUBE_SPEED = 0.1f;
     public int CUBES;
-    private int num_cubes; 
+    private int num_updates; 
 	
 	public int MAXCUBES = 15;
 
@@ -229,14 +229,14 @@ public class CGlenzScene : CScene
     {
         m_fRotation += 1.0f * time;
 
-        // num_cubes counts Update calls. Shifting right by 4 adds one visible cube every 16
+        // num_updates counts Update calls. Shifting right by 4 adds one visible cube every 16
         // updates, so after 48 updates CUBES is 3.
-        num_cubes++;
+        num_updates++;
         // The check runs before the assignment, so CUBES stops at MAXCUBES. Once it has reached
-        // MAXCUBES it is never reassigned, while num_cubes keeps counting.
+        // MAXCUBES it is never reassigned, while num_updates keeps counting.
         if (CUBES < MAXCUBES)
         {
-            CUBES = num_cubes >> 4;
+            CUBES = num_updates >> 4;
         }
 
         // Every cube moves, including ones not yet drawn, so cubes appear at positions that have
