@@ -295,29 +295,29 @@ public class CGlenzScene : CScene
 
             // The projected points one unit above, below, right and left of the cube centre are
             // compared against the visible area to decide a bounce.
-            Vector2 a = m_Camera.GetScreenCoord(mesh_mtx.Translation + Vector3.Up);
-            Vector2 b = m_Camera.GetScreenCoord(mesh_mtx.Translation - Vector3.Up);
-            Vector2 c = m_Camera.GetScreenCoord(mesh_mtx.Translation + Vector3.Right);
-            Vector2 d = m_Camera.GetScreenCoord(mesh_mtx.Translation - Vector3.Right);
+            Vector2 up = m_Camera.GetScreenCoord(mesh_mtx.Translation + Vector3.Up);
+            Vector2 down = m_Camera.GetScreenCoord(mesh_mtx.Translation - Vector3.Up);
+            Vector2 left = m_Camera.GetScreenCoord(mesh_mtx.Translation + Vector3.Right);
+            Vector2 right = m_Camera.GetScreenCoord(mesh_mtx.Translation - Vector3.Right);
             // A velocity component is flipped only when it still points outward. This keeps a cube
             // that stays past the edge for several frames from flipping back and forth.
-            if (a.Y < COverlay.BAR_HEIGHT -60)
+            if (up.Y < COverlay.BAR_HEIGHT -60)
             {
                 // A positive Y velocity is treated as moving toward the top of the screen here.
                 if (m_glenzCubeVelocity[i].Y > 0.0f)
                     m_glenzCubeVelocity[i].Y = -m_glenzCubeVelocity[i].Y;
             }
-            else if (b.Y > CFramework.ScreenHeight - (COverlay.BAR_HEIGHT -60) && m_glenzCubeVelocity[i].Y < 0.0f)
+            else if (down.Y > CFramework.ScreenHeight - (COverlay.BAR_HEIGHT -60) && m_glenzCubeVelocity[i].Y < 0.0f)
             {
                 m_glenzCubeVelocity[i].Y = -m_glenzCubeVelocity[i].Y;
             }
 
-            if (c.X < 0.0f)
+            if (left.X < 0.0f)
             {
                 if (m_glenzCubeVelocity[i].X > 0.0f)
                     m_glenzCubeVelocity[i].X = -m_glenzCubeVelocity[i].X;
             }
-            else if (d.X > CFramework.ScreenWidth && m_glenzCubeVelocity[i].X < 0.0f)
+            else if (right.X > CFramework.ScreenWidth && m_glenzCubeVelocity[i].X < 0.0f)
             {
                 m_glenzCubeVelocity[i].X = -m_glenzCubeVelocity[i].X;
 				
