@@ -173,25 +173,25 @@ public class CDotLogoScene : CScene
             pass.Begin();		// Pass rendering state to GPU in preparation for rendering
             if (m_NumVisibleDots > 0)
             {
-                // Draws the window of the newest dots: with 30000 visible, dots0 = 10000 and dots1
-                // = 20000, so points 10000 to 29999 are drawn. Update keeps m_NumVisibleDots at
+                // Draws the window of the newest dots: with 30000 visible, firstDot = 10000 and
+                // dotCount = 20000, so points 10000 to 29999 are drawn. Update keeps m_NumVisibleDots at
                 // most width * height, so the window stays inside m_Verts.
-                int dots0 = m_NumVisibleDots - MAX_DOTS;
-                if (dots0 < 0)
+                int firstDot = m_NumVisibleDots - MAX_DOTS;
+                if (firstDot < 0)
                 {
-                    dots0 = 0;
+                    firstDot = 0;
                 }
-                int dots1 = m_NumVisibleDots;
-                if (dots1 > MAX_DOTS)
+                int dotCount = m_NumVisibleDots;
+                if (dotCount > MAX_DOTS)
                 {
-                    dots1 = MAX_DOTS;
+                    dotCount = MAX_DOTS;
                 }
                 Demo360.CFramework.GraphicsDevice.DrawUserPrimitives<VertexPositionColor>
                 (
                     PrimitiveType.PointList,	// Type
                     m_Verts,		// Vertex Array
-                    dots0,			// Base Offset
-                    dots1 	// Primitive Count
+                    firstDot,			// Base Offset
+                    dotCount 	// Primitive Count
                     );
             }
             pass.End();
