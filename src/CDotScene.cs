@@ -295,8 +295,8 @@ public class CDotScene : CScene
                         effect.View = m_Camera.ViewMtx;
                         effect.Projection = m_Camera.ProjectionMtx;
                         effect.World = star_inner_world_mtx;
-                        effect.DiffuseColor = (Vector3)CGfxHelper.RGB(Color.Red);
-                        effect.EmissiveColor = (Vector3)CGfxHelper.RGB(Color.LightBlue);
+                        effect.DiffuseColor = CGfxHelper.RGB(Color.Red);
+                        effect.EmissiveColor = CGfxHelper.RGB(Color.LightBlue);
 
                     }
 
