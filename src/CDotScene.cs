@@ -121,17 +121,17 @@ public class CDotScene : CScene
             // s runs over [0, 1) and never reaches 1, because the wrapped index supplies the
             // closing row.
             float s = (float)i / rows;
-            float y = s * (float)Math.PI * 2;
-            v = new Vector3((float)Math.Cos(y), (float)Math.Cos(y), (float)Math.Sin(y));
+            float row_angle = s * (float)Math.PI * 2;
+            v = new Vector3((float)Math.Cos(row_angle), (float)Math.Cos(row_angle), (float)Math.Sin(row_angle));
             
             for (int j = 0; j < columns; ++j)
             {
                 int i2 = (i + 1) % rows;
                 int j2 = (j + 1) % columns;
 
-                float x = (float)j / (float)columns * (float)Math.PI * 2;
+                float column_angle = (float)j / (float)columns * (float)Math.PI * 2;
 
-                v2 = new Vector3(v.X * (float)Math.Cos(x), v.Y * (float)Math.Sin(x), v.Z);
+                v2 = new Vector3(v.X * (float)Math.Cos(column_angle), v.Y * (float)Math.Sin(column_angle), v.Z);
 
                 m_Verts[j + i * columns].Position = v2;
                 // The normal is the unscaled position, so lighting is correct only while the mesh
