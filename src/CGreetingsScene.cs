@@ -389,7 +389,7 @@ public class CGreetingsScene : CScene
         float m_fAngle              = 90;
         float m_fDepth              = START_DEPTH;
 
-        Matrix m_Matrix;
+        Matrix m_BottomMatrix;
         public static Matrix m_TopMatrix;
 
         public override void  Update(float elapsed_time)
@@ -414,7 +414,7 @@ public class CGreetingsScene : CScene
                  // and the lid's vertical slide.
                  float t = (m_fDepth - START_DEPTH) / (END_DEPTH - START_DEPTH);
 
-                 m_Matrix = Matrix.CreateRotationX(MathHelper.ToRadians(m_fAngle)) * 
+                 m_BottomMatrix = Matrix.CreateRotationX(MathHelper.ToRadians(m_fAngle)) * 
                                                Matrix.CreateTranslation(new Vector3(0, 0, m_fDepth));
 
                  m_TopMatrix = Matrix.CreateRotationX(MathHelper.ToRadians(m_fAngle + 270 + 90 * t));
@@ -433,7 +433,7 @@ public class CGreetingsScene : CScene
             if (!m_bFullscreenGame)
             {
                 DrawGameboy(m_GameboyTopMesh, m_TopMatrix);
-                DrawGameboy(m_GameboyBottomMesh, m_Matrix);
+                DrawGameboy(m_GameboyBottomMesh, m_BottomMatrix);
             }
 
             CGreetingsScene.Draw2DGame();
