@@ -89,7 +89,7 @@ public partial class CJellyCubeScene : CScene
 			// Maps corners 0..3 to the last segment (31) of sides 0..3, doubled because each
 			// segment holds two vertices; e.g. 2 -> 2*(2*32+31) = 190. This assumes 4 sides and
 			// NUM_SEGMENTS of 32.
-			m_JellyTopIndices[i] = (short)(2 * (m_JellyTopIndices[i] * 32 + 31));
+			m_JellyTopIndices[i] = (short)(2 * (m_JellyTopIndices[i] * CJellyObject.NUM_SEGMENTS + 31));
 		}
 
 		m_DotBalls = new CDotBall[NUM_CUBES];
