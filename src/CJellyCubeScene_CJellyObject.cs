@@ -74,9 +74,9 @@ public partial class CJellyCubeScene : CScene
 
 				for (int j = 0; j < NUM_SEGMENTS; j++) 
 				{
-					float q = (float)Math.Sin(alpha * j) * (1.0f - m_fBounce);
+					float bulge = (float)Math.Sin(alpha * j) * (1.0f - m_fBounce);
 
-					float cur_radius = m_fRadius + (m_fRadius * q);
+					float cur_radius = m_fRadius + (m_fRadius * bulge);
 					int addr = 2 * (i * NUM_SEGMENTS + j);
 
 					Vector3 v0 = cur * cur_radius;
